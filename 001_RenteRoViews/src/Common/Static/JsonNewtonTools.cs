@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+namespace RenteRo.Views.Common.Static
+{
+    public class JsonNewtonTools
+    {
+    }
+}

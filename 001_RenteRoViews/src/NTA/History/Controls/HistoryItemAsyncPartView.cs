@@ -1,0 +1,48 @@
+using RenteRo.ViewModels;
+using RenteRo.Views.Common;
+using RenteRo.Views.Common.Controls.ServicesReservationView;
+using RenteRo.Views.Common.Static;
+using RenteRo.Views.NTA.Detail.Models;
+using RenteRo.Views.NTA.History.Models;
+using RenteRo.Views.SysView;
+using Newtonsoft.Json;
+using System;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace RenteRo.Views.NTA.History.Controls
+{
+    public class HistoryItemAsyncPartView : ContentView
+    {
+        BrowserHistoryModel.Item ItemModel;
+        Page ParentPage;
+
+        public HistoryItemAsyncPartView(BrowserHistoryModel.Item model, Page parentPage)
+        {
+            this.StyleSetter();
+            ItemModel = model;
+            ParentPage = parentPage;
+            Update();
+        }
+
+        async void Update()
+        {
+            var query = new m<
+                string,
+                long>
+            (
+                "NTA.History.HistoryItem.HistoryItemAsyncPartView",
+                ItemModel.Id
+            );
+
+            await HTTP.REQUEST<Common.Controls.UniversalItemView.Model>("Model", query, new Action<Common.Controls.UniversalItemView.Model, bool, string>((x, y, z) =>
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Content = new Common.Controls.UniversalItemView(x, ParentPage, $"{ItemModel.Id}_{this.GetType().FullName})");
+                });
+            }), true);
+        }
+    }
+}
