@@ -147,7 +147,7 @@ namespace RenteRo.Views.Common
             if (isround) result.Transformations.Add(new CornersTransformation(5, CornerTransformType.AllCut));
             return result;
         }
-        public static FFImageLoading.Forms.CachedImage CachedImage(int minwidth, string source, bool isround)
+        public static FFImageLoading.Forms.CachedImage CachedImage(int minwidth, string source, bool isround = false)
         {
             var result = new FFImageLoading.Forms.CachedImage
             {
@@ -245,7 +245,7 @@ namespace RenteRo.Views.Common
             await image.RotateYTo(0, 1500, Easing.BounceOut);
         }
 
-        public static Task ImagePopup(string source, Dictionary<string, string> properties)
+        public static Task ImagePopup(string source = null, Dictionary<string, string> properties = null)
         {
             if (source != null && source.StartsWith("uri:")) source = source.Remove(0, 4);
             var ICON = CachedImage(100, source,false);

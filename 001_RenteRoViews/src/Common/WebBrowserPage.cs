@@ -1,4 +1,3 @@
-using RenteRo.Forms;
 using Newtonsoft.Json;
 using System;
 using System.Threading.Tasks;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using RenteRo.Helpers;
 using FFImageLoading.Forms;
 using RenteRo.Views.Common.Controls;
 using RenteRo.Views.Common.Models;

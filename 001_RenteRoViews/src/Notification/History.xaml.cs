@@ -1,6 +1,3 @@
-using RenteRo.Abstract;
-using RenteRo.DataService;
-using RenteRo.Models;
 using RenteRo.ViewModels;
 using System;
 using System.Collections.Generic;

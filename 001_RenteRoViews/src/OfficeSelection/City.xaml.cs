@@ -1,4 +1,4 @@
-using RenteRo.DATABASE;
+using static RenteRo.DATABASE;
 using RenteRo.Views.Common;
 using RenteRo.Views.OfficeSelection.Models;
 using System;

@@ -10,8 +10,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using RenteRo.Views.OfficeSelection.Registration;
-using RenteRo.Views.OfficeSelection.Profile;
-using RenteRo.Views.OfficeSelection.Profile.Phone;
 using Rg.Plugins.Popup.Pages;
 using Newtonsoft.Json;
 using System.Net.Http;

@@ -11,7 +11,7 @@ using Xamarin.Essentials;
 using RenteRo.Views.OfficeSelection.Models;
 using RenteRo.Views.Common;
 using RenteRo.ViewModels;
-using DATABASE;
+using static RenteRo.DATABASE;
 
 namespace RenteRo.Views.OfficeSelection
 {

@@ -352,6 +352,21 @@ namespace RenteRo
 
             sender.BackgroundColor = active_color;
         }
+        public static void ChildrenSelectedToggle(this StackLayout stack, View sender, Color active_color, Color default_color)
+        {
+            foreach (var child in stack.Children.Where(x => x.GetType() == sender.GetType()))
+            {
+                child.BackgroundColor = default_color;
+            }
+
+            sender.BackgroundColor = active_color;
+        }
+        public static void ChildrenRemoveNotExists(this StackLayout stack, List<IItem> items, string key) => ChildrenRemoveNotExists<StackLayout>(stack, items, key);
+        public static Task<string> RedirectURL(this string url) => Views.Common.Methods.RedirectURL(url);
+        public static int Pagenation(this int loaded) => Views.Common.Methods.Pagenation(loaded);
+        public static void ToastLong(this string message, Page page) => DEVICE.ToastLong(message, page);
+        public static void ErrorAction(this string message, Page page) => Views.Common.Methods.ErrorAction(message, page);
+        public static View UrlLabelBuilder(this string source, bool icon_visible, Dictionary<string, string> properties) => Views.Common.Methods.UrlLabelBuilder(source, icon_visible, properties);
         public static void ChildrenRemoveNotExists<T>(this StackLayout stack, List<IItem> items, string key)
         {
             foreach (var child in stack.Children.Where(x => x is T).ToList())

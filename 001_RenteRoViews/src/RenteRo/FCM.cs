@@ -1,7 +1,7 @@
 using System;
 using Xamarin.Forms;
 using Newtonsoft.Json;
-using DATABASE;
+using static RenteRo.DATABASE;
 
 namespace RenteRo
 {
@@ -45,7 +45,7 @@ namespace RenteRo
 
         public static void Clean()
         {
-            _ = APIData.Context.Repository.DeleteItemAsync("FCMToken").Result;
+            _ = APIData.Context.Repository.DeleteItemAsync($"{API.Current?.Id}FCMToken").Result;
             UpdateDeviceToken();
         }
 

@@ -153,9 +153,11 @@ namespace RenteRo
             return await REQUEST<T>(uriPath, new Dictionary<string, string>(), callback, false);
         }
 
-        public static async Task<string> REQUEST<T>(string uriPath, object data, Action<T, bool, string> callback, bool cache)
+        public static async Task<string> REQUEST<T>(string api, object content, Action<T, bool, string> work, bool cash = false, bool needAuth = false, bool isExecOnMain = false)
         {
-            return await REQUEST<T>(uriPath, data, callback, cache, CancellationToken.None);
+            if (needAuth && (API.Current == null || API.Current.IsDefault || string.IsNullOrWhiteSpace(API.Current.UserToken) || API.Current.UserToken.StartsWith("wait"))) return null;
+            Action<T, bool, string> callback = isExecOnMain ? (x, y, z) => Device.BeginInvokeOnMainThread(() => work(x, y, z)) : work;
+            return await REQUEST<T>(api, content, callback, cash, CancellationToken.None);
         }
 
         public static async Task<string> REQUEST<T>(string uriPath, object data, Action<T, bool, string> callback, bool cache, CancellationToken cancellationToken)

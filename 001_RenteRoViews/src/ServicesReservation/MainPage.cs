@@ -1,8 +1,6 @@
-using RenteRo.Views.Common.Menu.Langs;
 using RenteRo.Views.ServicesReservation.Departaments.Models;
 using RenteRo.Views.ServicesReservation.Employee;
 using RenteRo.Views.ServicesReservation.Journal;
-using RenteRo.Views.ServicesReservation.Menu;
 using RenteRo.Views.ServicesReservation.Nomenclature;
 using System.Collections.Generic;
 using Xamarin.Forms;
@@ -28,8 +26,8 @@ namespace RenteRo.Views.ServicesReservation
             toolbarItem_search.Order = ToolbarItemOrder.Secondary;
 
             this.Departament = departament;
-            this.EmployeePage = new EmployeePage(departament);
-            this.NomenclaturePage = new NomenclaturePage(departament);
+            this.EmployeePage = new EmployeePage(departament, null);
+            this.NomenclaturePage = new NomenclaturePage(departament, null);
             this.JournalPage = new JournalPage(JournalPage.JournalType.PERSONAL);
 
             Children.Add(this.EmployeePage);
@@ -53,15 +51,15 @@ namespace RenteRo.Views.ServicesReservation
                 Title = page.TitleExternal;
 
                 #region [UPDATE]
-                if (_pageIsUpdated.Contains(page) && page != JournalPage)
-                    return;
-                _pageIsUpdated.Add(page);
-                page.Update();
-
                 if (page == JournalPage)
                     ToolbarItems.Remove(toolbarItem_search);
                 else if (!ToolbarItems.Contains(toolbarItem_search))
                     ToolbarItems.Add(toolbarItem_search);
+
+                if (_pageIsUpdated.Contains(page) && page != JournalPage)
+                    return;
+                _pageIsUpdated.Add(page);
+                page.Update();
                 #endregion
             };
         }

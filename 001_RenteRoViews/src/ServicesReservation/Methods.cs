@@ -1,4 +1,5 @@
-using RenteRo.Views.Common.Controls.ConfirmPopupPage;
+using RenteRo.Views.Common.Controls;
+using static RenteRo.Views.Common.Controls.ConfirmPopupPage;
 using RenteRo.Views.Common.Models;
 using System;
 using Xamarin.Forms;

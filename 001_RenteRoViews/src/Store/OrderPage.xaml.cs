@@ -94,7 +94,7 @@ namespace RenteRo.Views.Store
 			Methods.Submit(this, async x => {
 				switch (x.SubmitType)
 				{
-					case Order.SubmitTypes.None:
+					case Order.SubmitTypes.Reserve:
 						var page3 = new BannerPage((this.BindingContext as Order).IconSuccess, x.Description, x.BannerTimeout, null);
 						var style = new Style(typeof(Label)) { Setters = { new Setter { Property = Label.FontSizeProperty, Value = "Medium" } } };
 						page3.Resources.Add(style);

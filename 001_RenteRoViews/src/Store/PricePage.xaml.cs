@@ -205,7 +205,7 @@ namespace RenteRo.Views.Store
     private void SearchBar_TextChanged (object               sender,
                                         TextChangedEventArgs e)
     {
-      Methods.TimerKeyPress (() =>
+      Common.Methods.TimerKeyPress (() =>
                              {
                                Update ();
                              });

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using RenteRo.Views.Common;
-using RenteRo.Views.Common.Models.Link;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -43,10 +43,10 @@ namespace RenteRo.Views.VisitReservation
 
             string error = null;
 
-            HTTP.REQUEST<SelectedPageModel> get = new HTTP.REQUEST<SelectedPageModel>("VisitReservation.VisitReservationSelectionPage");
+            var get = new { Model = "VisitReservation.VisitReservationSelectionPage" };
             // _render is the callback that receives the model; a non-null return value is an error
             // message, handled against this page.
-            error = await get.Model(_render, Cache);
+            error = await HTTP.REQUEST<SelectedPageModel>("Model", get, _render, Cache);
             if (error != null)
                 error.ErrorAction(this);
 

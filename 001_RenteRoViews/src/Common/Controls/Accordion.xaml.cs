@@ -78,7 +78,7 @@ namespace RenteRo.Views.Common.Controls
             Load();
         }
 
-        public Accordion(string prefix, State defaultState, Dictionary<string, string> accordionProperies)
+        public Accordion(string prefix, State defaultState, Dictionary<string, string> accordionProperies = null)
         {
             if (!string.IsNullOrWhiteSpace(prefix))
                 Prefix = $"{prefix}_{API.Current?.Id ?? 0}";

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
-using RenteRo.Views.Common.File;
-using RenteRo.Views.Store.IndexOrders;
-using static RenteRo.Methods;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms.Xaml;
 using RenteRo.Views.Common.Models;
@@ -52,8 +49,8 @@ namespace RenteRo.Views.Common.Controls
 
         public Action ResetAction { get; set; }
 
-        int IFilter.FilterIndex { get; set; }
-        int ISorted.SortedIndex { get; set; }
+        public int FilterIndex { get; set; }
+        public int SortedIndex { get; set; }
 
         void IFilter.Update()
         {

@@ -12,7 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using FFImageLoading.Forms;
 using RenteRo.Views.Common.Controls;
-using RenteRo.Views.TextContent.Models.ResponceModel;
+using static RenteRo.Views.TextContent.Models.ResponceModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -20,6 +20,8 @@ namespace RenteRo.Views.Common.Models
 {
     public class Link
     {
+        public enum Types { HomePageLinkHead, HomePageLinkTop, HomePageLinkMiddle, HomePageLinkFooter }
+
         /// <summary>
         /// Holds the header icon from the last Control call that built a header, so the card-level
         /// tap can rotate it before redirecting; it stays null when no header was ever built.
@@ -259,7 +261,7 @@ namespace RenteRo.Views.Common.Models
                         break;
 
                     case "url":
-                        grid.Children.Add(RenteRo.Views.Common.Models.Methods.UrlLabelBuilder(titleHz.Value, false, titleHz.Properties), 1, 0);
+                        grid.Children.Add(RenteRo.Views.Common.Methods.UrlLabelBuilder(titleHz.Value, false, titleHz.Properties), 1, 0);
                         break;
                 }
 
@@ -283,7 +285,7 @@ namespace RenteRo.Views.Common.Models
                         staskLayout.Children.Add(LabelControl(RenteRo.Views.TextContent.Models.ResponceModel.TextContentModel.ItemType.text, hz));
                         break;
                     case "img":
-                        var image = RenteRo.Views.Common.Models.Methods.CachedImage(900, hz.Value, false);
+                        var image = RenteRo.Views.Common.Methods.CachedImage(900, hz.Value, false);
                         image.HorizontalOptions = settings.ImageHorizontalOptions;
                         image.VerticalOptions   = settings.ImageVerticalOptions;
                         image.Aspect            = settings.ImageAspect;
@@ -297,7 +299,7 @@ namespace RenteRo.Views.Common.Models
                         break;
 
                     case "url":
-                        staskLayout.Children.Add(RenteRo.Views.Common.Models.Methods.UrlLabelBuilder(hz.Value, true, hz.Properties));
+                        staskLayout.Children.Add(RenteRo.Views.Common.Methods.UrlLabelBuilder(hz.Value, true, hz.Properties));
                         break;
                 }
             }

@@ -3,7 +3,7 @@
  * is selected.
  */
 using System;
-using RenteRo.Views.TextContent.Models.ResponceModel;
+using static RenteRo.Views.TextContent.Models.ResponceModel;
 using Xamarin;
 using Xamarin.Forms;
 

@@ -66,7 +66,7 @@ namespace RenteRo.Views.Common.Models
             {
                 return null;
             }
-            return Methods.ImagePopup(parameters: tex);
+            return Methods.ImagePopup(properties: tex);
         }
 
         [Redirect]
@@ -76,7 +76,7 @@ namespace RenteRo.Views.Common.Models
             if (id == default(long))
                 return null;
             if (Application.Current.MainPage is NavigationPage navigationPage)
-                return navigationPage.Navigation.PushModalAsync(new NavigationPage(new Detail(new BrowserHistoryModel.Item { Id = id })));
+                return navigationPage.Navigation.PushModalAsync(new NavigationPage(new NTA.History.Detail(new BrowserHistoryModel.Item { Id = id })));
             return null;
         }
 
@@ -265,7 +265,7 @@ namespace RenteRo.Views.Common.Models
                 {
                     GP.Title = page.Title;
                 }
-                GP.Update();
+                ((IPage)GP).Update();
                 return navigationPage.Navigation.PushAsync(GP);
             }
             return null;
@@ -296,7 +296,7 @@ namespace RenteRo.Views.Common.Models
                 {
                     GP.Title = page.Title;
                 }
-                GP.Update();
+                ((IPage)GP).Update();
                 return navigationPage.Navigation.PushAsync(GP);
             }
             return null;
@@ -347,7 +347,7 @@ namespace RenteRo.Views.Common.Models
                 {
                     p2.Title = page.Title;
                 }
-                p2.Update();
+                ((IPage)p2).Update();
                 return navigationPage.Navigation.PushAsync(p2);
             }
             return null;
@@ -427,7 +427,7 @@ namespace RenteRo.Views.Common.Models
             {
                 page.Title = window.Title;
             }
-            page.Update();
+            ((IPage)page).Update();
             if (window.HomeButtonVisible)
             {
                 page.ToolButtonHome();

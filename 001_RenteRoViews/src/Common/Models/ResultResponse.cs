@@ -66,7 +66,7 @@ namespace RenteRo.Views.Common.Models
             }
             if (!string.IsNullOrWhiteSpace(Redirect))
             {
-                return Static.Methods.RedirectURL(Redirect);
+                return Methods.RedirectURL(Redirect);
             }
 
             return Task.Run(() => { });  //Важно вернуть Task.Run

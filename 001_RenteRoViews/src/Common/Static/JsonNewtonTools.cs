@@ -6,5 +6,8 @@ namespace RenteRo.Views.Common.Static
 {
     public class JsonNewtonTools
     {
+        public static T ConvertToObject<T>(object obj) => obj == null ? default : JsonConvert.DeserializeObject<T>(obj.ToString());
+
+        public static T ConvertToArray<T>(object obj) => ConvertToObject<T>(obj);
     }
 }

@@ -6,7 +6,7 @@
  * repository, and each later rebuild checks that record so the card stays hidden. Update must run
  * before any close icon is tapped, because the confirmation dialog is shown on the stored page.
  */
-using DATABASE;
+using static RenteRo.DATABASE;
 using FFImageLoading.Forms;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using DATABASE;
+using static RenteRo.DATABASE;
 using RenteRo.Views.Common;
 using RenteRo.Views.Common.Models;
 using RenteRo.Views.Common.Static;

@@ -69,7 +69,7 @@ namespace RenteRo.Views.ServicesReservation.DateTimeSelectors
 
             if (items.Count() == 0)
             {
-                Methods.ErrorAction("К сожалению свободных дат нет.Попробуйте изменить выбор.", this);
+                Common.Methods.ErrorAction("К сожалению свободных дат нет.Попробуйте изменить выбор.", this);
             }
 
            

@@ -1,6 +1,6 @@
 using RenteRo.Views.Common;
 using RenteRo.Views.Common.Models;
-using RenteRo.Views.ServicesReservation.DateTimeSelectors.Models.DateItem;
+using static RenteRo.Views.ServicesReservation.DateTimeSelectors.Models.DateItem;
 using Newtonsoft.Json;
 using System;
 using System.Collections.ObjectModel;
@@ -99,7 +99,7 @@ namespace RenteRo.Views.ServicesReservation.DateTimeSelectors
 
         private async void OnItemSelected(object sender, ItemTappedEventArgs e)
         {
-            if (Methods.TapTimeout()) return;
+            if (Common.Methods.TapTimeout()) return;
 
             ViewModelStepOne item = e.Item as ViewModelStepOne;
 

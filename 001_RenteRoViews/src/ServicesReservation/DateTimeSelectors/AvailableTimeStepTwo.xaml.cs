@@ -5,7 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using RenteRo.ViewModels;
 using RenteRo.Views.Common.Models;
-using RenteRo.Views.ServicesReservation.DateTimeSelectors.Models.DateItem;
+using static RenteRo.Views.ServicesReservation.DateTimeSelectors.Models.DateItem;
 using Xamarin.Forms.Internals;
 using System.Collections.ObjectModel;
 

@@ -38,7 +38,7 @@ namespace RenteRo.Views.ServicesReservation.Employee
             _update(this.Nomenclature);
         }
 
-        void IPage.Update()
+        public void Update()
         {
             _fullUpdate();
         }
@@ -85,7 +85,7 @@ namespace RenteRo.Views.ServicesReservation.Employee
 
             searchBar.TextChanged += (x, y) =>
             {
-                Methods.TimerKeyPress(() =>
+                Common.Methods.TimerKeyPress(() =>
                 {
                     _fullUpdate();
                 });
@@ -107,7 +107,7 @@ namespace RenteRo.Views.ServicesReservation.Employee
             var path = new
             {
                 Path = "Index.ServicesReservation.Menu.Employees",
-                Pagenation = Methods.Pagenation(STACK.Children.Cast<EmployeeItemView>().Count()),
+                Pagenation = Common.Methods.Pagenation(STACK.Children.Cast<EmployeeItemView>().Count()),
                 Departament = Departament.Id,
                 Nomenclature = nomenclature == null ? 0 : nomenclature.Id,
                 SearchBar = searchBar.Text

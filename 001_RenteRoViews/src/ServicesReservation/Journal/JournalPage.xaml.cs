@@ -44,7 +44,7 @@ namespace RenteRo.Views.ServicesReservation.Journal
             });
         }
 
-        private async void Update()
+        public async void Update()
         {
             activityIndicator.IsVisible = true;
             string c = null;

@@ -32,7 +32,7 @@ namespace RenteRo.Views.ServicesReservation.Nomenclature
             _update(Employee);
         }
 
-        void IPage.Update() => _fullUpdate();
+        public void Update() => _fullUpdate();
 
         string IPage.TitleExternal { get => "Услуги"; set { } }
 
@@ -71,7 +71,7 @@ namespace RenteRo.Views.ServicesReservation.Nomenclature
 
             Departament = departament;
 
-            searchBar.TextChanged += (x, y) => Methods.TimerKeyPress(()=> _fullUpdate());
+            searchBar.TextChanged += (x, y) => Common.Methods.TimerKeyPress(()=> _fullUpdate());
         }
 
         void ISearch.SearchBarToggle()
@@ -89,7 +89,7 @@ namespace RenteRo.Views.ServicesReservation.Nomenclature
             var request = new
             {
                 Method = "Index.ServicesReservation.Menu.Nomenclatures",
-                Pagenation = Methods.Pagenation(
+                Pagenation = Common.Methods.Pagenation(
                     STACK.Children.Cast<NomenclatureItemView>().Count()),
                 ParentId = Departament.Id,
                 EmployeeId = employee == null ? 0 : employee.Id,

@@ -1,5 +1,5 @@
 using RenteRo.Views.Common.Models;
-using RenteRo.Views.Store.Methods;
+using static RenteRo.Views.Store.Methods;
 using RenteRo.Views.ServicesReservation.Models;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -1,7 +1,6 @@
 using FFImageLoading.Forms;
 using RenteRo.Views.Common.Controls;
 using RenteRo.Views.Common.Models;
-using RenteRo.Views.Info.Controls;
 using RenteRo.Views.Store.Models;
 using RenteRo.Views.Store.OwnerBrowser;
 using System;

@@ -1,4 +1,3 @@
-using RenteRo.Helpers;
 using RenteRo.Views.Common;
 using RenteRo.Views.Common.Controls;
 using RenteRo.Views.Common.Models;

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using RenteRo.Methods;
 using Xamarin.Forms;
 
 namespace RenteRo.Views.Store.Models {

@@ -6,8 +6,7 @@
  * computed from the numeric fields, and the shared PropertyChanged event is raised when Rating is
  * assigned.
  */
-using RenteRo.Methods;
-using RenteRo.Views.Common.Methods;
+using static RenteRo.Views.Store.Methods;
 using RenteRo.Views.Common.Models;
 using RenteRo.Views.ServicesReservation.Models;
 using RenteRo.Views.ServicesReservation.Popup;

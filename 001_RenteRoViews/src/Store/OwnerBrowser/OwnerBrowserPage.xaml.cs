@@ -1,6 +1,6 @@
 using System;
 using FFImageLoading.Transformations;
-using RenteRo.Views.OfficeSelection.Registration.OLD_Phone;
+using static RenteRo.Views.OfficeSelection.Registration.OLD_Phone;
 using RenteRo.Views.Store.Models;
 using RenteRo.Views.Store.OwnerBrowser.Models;
 using Plugin.DeviceInfo;

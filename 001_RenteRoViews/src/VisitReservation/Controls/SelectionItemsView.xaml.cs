@@ -64,8 +64,8 @@ namespace RenteRo.Views.VisitReservation.Controls
             // The spinner replaces the previous slot list until _render swaps in the new one.
             Content = activityIndicator;
 
-            HTTP.REQUEST<ResultResponse> get = new HTTP.REQUEST<ResultResponse>("VisitReservation.VisitReservationSelectionPage.GetItems", new { date = date.SQLFormat(), departament_id = departament.Id }); 
-            string error = await get.Model(_render, cache);
+            var get = new { Model = "VisitReservation.VisitReservationSelectionPage.GetItems", date = date.SQLFormat(), departament_id = departament.Id }; 
+            string error = await HTTP.REQUEST<ResultResponse>("Model", get, _render, cache);
             if (error != null)
                 error.ErrorAction(page);
         }
@@ -117,16 +117,17 @@ namespace RenteRo.Views.VisitReservation.Controls
                     if (current == null)
                         return;
 
-                    HTTP.REQUEST<ResultResponse> get = new HTTP.REQUEST<ResultResponse>("VisitReservation.VisitReservationSelectionPage.AddReservation", new
+                    var get = new
                     {
+                        Model = "VisitReservation.VisitReservationSelectionPage.AddReservation",
                         date = current.Date.SQLFormat(),
                         departament_id = current.DepartamentId
-                    });
+                    };
                     // The booking request is sent with the cache flag false. Its callback closes
                     // the popup, shows the result and returns to the previous screen only on error
                     // code 0. A non-blank error string instead just clears the popup's busy state
                     // and closes it.
-                    if (!string.IsNullOrWhiteSpace(await get.Model(async (ResultResponse model, bool cache, string key) =>
+                    if (!string.IsNullOrWhiteSpace(await HTTP.REQUEST<ResultResponse>("Model", get, async (ResultResponse model, bool cache, string key) =>
                     {
                         ParentPage.IsBusy = false;
                         popupPage.IsBusy = false;

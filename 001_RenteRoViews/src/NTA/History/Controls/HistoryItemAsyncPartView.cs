@@ -1,10 +1,7 @@
 using RenteRo.ViewModels;
 using RenteRo.Views.Common;
-using RenteRo.Views.Common.Controls.ServicesReservationView;
 using RenteRo.Views.Common.Static;
-using RenteRo.Views.NTA.Detail.Models;
 using RenteRo.Views.NTA.History.Models;
-using RenteRo.Views.SysView;
 using Newtonsoft.Json;
 using System;
 using Xamarin.Essentials;

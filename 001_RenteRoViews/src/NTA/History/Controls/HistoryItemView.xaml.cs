@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
 using RenteRo.Views.Common;
-using RenteRo.Views.Common.Helpers;
 using RenteRo.Views.NTA.History.Models;
 using RenteRo.Views.NTA.Models;
 using RenteRo.Views.ServicesReservation.Popup;
@@ -28,7 +27,7 @@ namespace RenteRo.Views.NTA.History.Controls
         /// <summary>
         /// Создание и инициализация объекта
         /// </summary>
-        public HistoryItemView([System.Diagnostics.CodeAnalysis.NotNull] BrowserHistoryModel.Item model, Page page)
+        public HistoryItemView(BrowserHistoryModel.Item model, Page page)
         {
             PageParent = page;
             BindingContext = model;

@@ -6,7 +6,6 @@ using System.Collections.ObjectModel;
 using RenteRo.Views.Common.Models;
 using RenteRo.Views.ServicesReservation.Models;
 using RenteRo.Views.Common.Static;
-using RenteRo.Views.Common.Controls.BankCardView;
 using System;
 using System.Runtime.CompilerServices;
 using RenteRo.Views.Common;

@@ -1,4 +1,3 @@
-using RenteRo.Resources;
 using RenteRo.ViewModels;
 using RenteRo.Views.Common;
 using RenteRo.Views.Common.Controls;

@@ -1,4 +1,3 @@
-using RenteRo.Views.Catalogues.News;
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
@@ -7,11 +6,8 @@ using RenteRo.Views.Common.Models;
 using Xamarin.Forms;
 using System.Threading;
 using System.Threading.Tasks;
-using RenteRo.ViewExtensions.TextFieldValidationMask;
 using RenteRo.ViewModels;
-using RenteRo.Views.OfficeSelection.Login;
 using Rg.Plugins.Popup.Extensions;
-using RenteRo.Views.OfficeSelection.Login.Models;
 using RenteRo.Views.Common;
 
 namespace RenteRo.Views.OfficeSelection.Registration.Models

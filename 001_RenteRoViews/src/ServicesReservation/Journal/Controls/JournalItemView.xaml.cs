@@ -13,7 +13,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ResponseData = RenteRo.Views.ServicesReservation.Journal.DATABASE.ResponseData;
+using ResponseData = RenteRo.DATABASE.ResponseData;
 
 namespace RenteRo.Views.ServicesReservation.Journal.Controls
 {

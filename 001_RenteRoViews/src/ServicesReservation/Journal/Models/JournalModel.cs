@@ -1,7 +1,7 @@
 using RenteRo.Views.Common.Models;
 using RenteRo.Views.ServicesReservation.Employee.Models;
 using RenteRo.Views.ServicesReservation.Nomenclature.Models;
-using RenteRo.Views.Store.Methods;
+using static RenteRo.Views.Store.Methods;
 using Newtonsoft.Json;
 using System;
 

@@ -61,7 +61,7 @@ namespace RenteRo.Views.ServicesReservation.Nomenclature.Controls
         private async void OnTapImage(object sender, EventArgs e)
         {
 
-            if (Methods.TapTimeout()) return;
+            if (Common.Methods.TapTimeout()) return;
             var v = (View)sender;
             await v.AnimationRotate();
             var c = v.BindingContext as NomenclatureModel;

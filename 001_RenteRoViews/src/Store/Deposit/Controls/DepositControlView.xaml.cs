@@ -45,7 +45,7 @@ namespace RenteRo.Views.Store.Deposit.Controls
 
 		async void OnTap(object sender, EventArgs e)
 		{
-			if (Methods.TapTimeout())
+			if (Common.Methods.TapTimeout())
 				return;
 
 			await this.image_cach.AnimationRotate();

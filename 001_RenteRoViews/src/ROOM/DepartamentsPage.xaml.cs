@@ -1,0 +1,98 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using RenteRo.Views.Common;
+using RenteRo.Views.ServicesReservation.Departaments.Models;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace RenteRo.Views.ROOM
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DepartamentsPage : ContentPage
+    {
+        public class ItemsViewModel : ViewModels.BaseViewModel
+        {
+            ObservableCollection<DepartamentModel> _Items;
+            public ObservableCollection<DepartamentModel> Items
+            {
+                get { return _Items; }
+                set
+                {
+                    _Items = value;
+                    OnPropertyChanged(nameof(Items));
+                }
+            }
+
+            public ItemsViewModel()
+            {
+                Title = "Департамент";
+                Items = new ObservableCollection<DepartamentModel>();
+            }
+        }
+
+        ItemsViewModel viewModel;
+
+        public DepartamentsPage()
+        {
+            viewModel = new ItemsViewModel();
+            this.StyleSetter();
+            this.ToolButtonHome();
+
+            InitializeComponent();
+
+            BindingContext = viewModel;
+            viewModel.RefreshAction = _update;
+            Appearing += (sen, ev) => this._update();
+        }
+
+        async void _update()
+        {
+            if (viewModel.Items.Count == 0)
+            {
+                activityIndicator.IsVisible = true;
+                activityIndicator.IsRunning = true;
+            }
+
+            Dictionary<string, string> Get = new Dictionary<string, string>();
+            Get.Add("T", "ROOM.Departaments");
+
+            string error = await HTTP.REQUEST<ObservableCollection<DepartamentModel>>("Model", Get, _render, true);
+
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                this.itemsListView.IsRefreshing = false;
+                this.activityIndicator.IsVisible = false;
+                this.activityIndicator.IsRunning = false;
+            });
+
+            if (error != null)
+            {
+                DEVICE.ToastLong(error, this);
+            }
+        }
+
+        void _render(ObservableCollection<DepartamentModel> items, bool cache, string key)
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                this.itemsListView.IsRefreshing = false;
+                this.activityIndicator.IsVisible = false;
+                this.activityIndicator.IsRunning = false;
+            });
+
+            this.viewModel.Items = items;
+        }
+
+        async void OnItemSelected(object sender, ItemTappedEventArgs e)
+        {
+            if (Common.Methods.TapTimeout())
+            {
+                return;
+            }
+
+            var item = e.Item as DepartamentModel;
+
+            await Navigation.PushAsync(new Scheduled(item));
+        }
+    }
+}
