@@ -6,7 +6,6 @@ namespace RenteRo.Droid {
     /// <summary>
     ///  Auto-generated resource designer
     /// </summary>
-    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
     public partial class Resource {
         public partial class Attribute {
             static Attribute() {
@@ -33,6 +32,9 @@ namespace RenteRo.Droid {
             
             private Boolean() {
             }
+        }
+        public partial class Mipmap {
+            public const int icon = 2131558400;
         }
     }
 }

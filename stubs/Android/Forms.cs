@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
+using Plugin.CurrentActivity;
 using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Text;

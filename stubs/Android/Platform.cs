@@ -375,7 +375,15 @@ namespace Firebase.Messaging
     {
         public static FirebaseMessaging Instance { get; } = new FirebaseMessaging();
         // The registration token; the phone keeps it in the app's data folder, and `token` issues a new one.
-        internal static string Token;
+        internal static string Token = Load();
+        static string TokenFile => System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "fcm_token");
+        static string Load() { try { return System.IO.File.ReadAllText(TokenFile); } catch { return NewToken(); } }
+        internal static string NewToken()
+        {
+            Token = "fcm-" + Guid.NewGuid().ToString("N");
+            try { System.IO.File.WriteAllText(TokenFile, Token); } catch { }
+            return Token;
+        }
         public Android.Gms.Tasks.Task GetToken() => new Android.Gms.Tasks.Task { Result = Task.FromResult<Java.Lang.Object>(new Java.Lang.JString(Token)) };
     }
 

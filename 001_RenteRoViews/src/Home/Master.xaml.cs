@@ -194,7 +194,7 @@ namespace RenteRo.Views.Home
                     {
                         i.SelectAction = async (sen, ev) =>
                         {
-                            await Methods.RedirectURL(i.UrlRedirect);
+                            await Common.Methods.RedirectURL(i.UrlRedirect);
                         };
                     }
 
@@ -215,7 +215,7 @@ namespace RenteRo.Views.Home
                         };
 
                         var iconName = "genegal_menu_icon_" + ((generalMenu.IsDark) ? "white" : "black") + ".png";
-                        FFImageLoading.Forms.CachedImage image = Methods.CachedImage(32, iconName);
+                        FFImageLoading.Forms.CachedImage image = Common.Methods.CachedImage(32, iconName);
                         image.ErrorPlaceholder = iconName;
                         image.PropertySet(i.ImageProperties);
 
@@ -234,7 +234,7 @@ namespace RenteRo.Views.Home
 
                         Action action = async () =>
                         {
-                            if (Methods.TapTimeout()) { return; }
+                            if (Common.Methods.TapTimeout()) { return; }
                             await image.RotateTo(360, 300);
                             image.Rotation = 1;
                             await i.SelectAction(stack, null);

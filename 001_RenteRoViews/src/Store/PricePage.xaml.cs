@@ -20,6 +20,21 @@ namespace RenteRo.Views.Store
 
     private DepartamentModel Departament { get; set; }
 
+    public PricePage (DepartamentModel departament)
+    {
+      Departament    = departament;
+      Title          = departament.Name;
+      RefreshCommand = new Command (RefreshExecute);
+      this.StyleSetter ();
+      InitializeComponent ();
+      refreshView.Command = RefreshCommand;
+      activityIndicator.SetBinding (VisualElement.IsVisibleProperty, new Binding { Source = this, Path = nameof (IsBusy) });
+      searchBar.TextChanged += SearchBar_TextChanged;
+      this.ToolButtonHome ();
+      this.ToolButtonSearch ();
+      Update ();
+    }
+
     void ISearch.SearchBarToggle ()
     {
       searchBar.Text                   = string.Empty;
@@ -64,7 +79,7 @@ namespace RenteRo.Views.Store
         STACK.Children.Where (x => x is PriceItemView)
              .Count ();
 
-      (string, int, int, string, int) key = ("Store.Price",
+      var key = new q<string, int, int, string, int> ("Store.Price",
                                              Departament.Id,
                                              itemCount,
                                              searchBar.Text,

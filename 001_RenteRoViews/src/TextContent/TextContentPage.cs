@@ -22,7 +22,7 @@ namespace RenteRo.Views.TextContent
             Update();
         }
         List<string> imgArr = new List<string>();// массив картинок в разделе текста
-        public TextContentPage(long? id)
+        public TextContentPage(long? id = null)
         {
             this.ID = id;
             this.StyleSetter();

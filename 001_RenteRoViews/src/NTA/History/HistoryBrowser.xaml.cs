@@ -33,8 +33,8 @@ namespace RenteRo.Views.NTA.History
 
         public Action ResetAction { get; set; }
 
-        int IFilter.FilterIndex { get; set; }
-        int ISorted.SortedIndex { get; set; }
+        public int FilterIndex { get; set; }
+        public int SortedIndex { get; set; }
 
         public HistoryBrowser()
         {

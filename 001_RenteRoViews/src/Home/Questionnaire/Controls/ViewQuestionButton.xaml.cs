@@ -38,7 +38,7 @@ namespace RenteRo.Views.Home.Questionnaire.Controls
                 }
                 else
                 {
-                    ((base.Parent as StackLayout).Children.Cast<ViewQuestionButton>().Where(x => !x.Equals(this)).FirstOrDefault().IsActive = false);
+                    (base.Parent as StackLayout).Children.Cast<ViewQuestionButton>().Where(x => !x.Equals(this)).FirstOrDefault().IsActive = false;
                     Results.RemoveAll(x => x.Question == Question);
                     Results.Add(new ResultModel { Id = ID, Question = Question, Result = Val });
                 }

@@ -81,7 +81,7 @@ namespace RenteRo.Views.User.PersonalData.Models
                     _row.Children.Add(_view);
                     _row.Children.Add(_label);
 
-                    _stack.AddReplaceItem(_row);
+                    _stack.Children.Add(_row);
                 }
 
                 stack.Children.Add(_stack);
@@ -198,7 +198,7 @@ namespace RenteRo.Views.User.PersonalData.Models
                     _row.Children.Add(_label);
                     _row.Children.Add(_checkBox);
 
-                    _stack.AddReplaceItem(_row);
+                    _stack.Children.Add(_row);
                 }
 
                 stack.Children.Add(_stack);

@@ -1,0 +1,25 @@
+using Android.App;
+using Android.OS;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace RenteRo.Droid
+{
+    [Activity(MainLauncher = true)]
+    public class MainActivity : FormsAppCompatActivity
+    {
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
+            Rg.Plugins.Popup.Popup.Init(this);
+            Plugin.CurrentActivity.CrossCurrentActivity.Current.Init(this, savedInstanceState);
+            DependencyService.Register<IDEVICE, _DEVICE>();
+            LoadApplication(new App());
+            if ((int)Build.VERSION.SdkInt >= 21) NotificationJob.Init();
+            else AlarmNotifyReceiver.Init();
+        }
+
+        public override void OnBackPressed() => Rg.Plugins.Popup.Popup.SendBackPressed(base.OnBackPressed);
+    }
+}

@@ -1,0 +1,104 @@
+// Stand-in for the Android phone: Android's main thread (a looper with a SynchronizationContext), the launcher that starts the app's MainLauncher activity, and the person typing commands.
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Xamarin.Forms.Platform.Android;
+
+string server = null, data = Path.Combine(Path.GetTempPath(), "RenteRoPhone");
+int api = 30;
+for (int i = 0; i + 1 < args.Length; i += 2)
+    switch (args[i])
+    {
+        case "--server": server = args[i + 1]; break;
+        case "--data": data = Path.GetFullPath(args[i + 1]); break;
+        case "--api": api = int.Parse(args[i + 1]); break;
+    }
+
+// The app's files folder is what Android calls the app's home (Environment.SpecialFolder.Personal).
+Directory.CreateDirectory(data);
+Environment.SetEnvironmentVariable("HOME", data);
+Android.OS.Build.VERSION.SdkInt = (Android.OS.BuildVersionCodes)api;
+if (server != null)
+{
+    var uri = new Uri(server);
+    RenteRo.API.Default.Host = uri.Authority;
+    RenteRo.API.Default.SSL = uri.Scheme == "https";
+}
+
+var main = new MainThread();
+new Thread(main.Run) { IsBackground = true, Name = "main" }.Start();
+
+var head = Assembly.Load("RenteRo.Droid");
+var launcher = head.GetTypes().First(t => t.GetCustomAttribute<Android.App.ActivityAttribute>()?.MainLauncher == true);
+main.Invoke(() =>
+{
+    var activity = Activator.CreateInstance(launcher);
+    void Call(string name, params object[] a) => launcher.GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(activity, a);
+    Call("OnCreate", new Android.OS.Bundle());
+    Call("OnStart");
+    Call("OnResume");
+    return 0;
+});
+Settle();
+Console.Write(main.Invoke(TextScreen.Render));
+
+string line;
+while ((line = Console.ReadLine()) != null)
+{
+    line = line.Trim();
+    Console.WriteLine("> " + line);
+    var note = main.Invoke(() => TextScreen.Do(line));
+    if (note != null) Console.WriteLine(note);
+    if (line == "quit") break;
+    if (line.StartsWith("wait "))
+    {
+        var words = line.Substring(5).Trim();
+        var seconds = 10.0;
+        var last = words.LastIndexOf(' ');
+        if (last > 0 && double.TryParse(words.Substring(last + 1), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var s)) { seconds = s; words = words.Substring(0, last); }
+        words = words.Trim('"');
+        var until = DateTime.Now.AddSeconds(seconds);
+        while (!main.Invoke(() => TextScreen.Shows(words)))
+        {
+            if (DateTime.Now > until) { Console.WriteLine("!! timeout waiting for: " + words); break; }
+            Thread.Sleep(100);
+        }
+    }
+    Settle();
+    Console.Write(main.Invoke(TextScreen.Render));
+}
+return 0;
+
+// Lets what the command set going on the main thread run before the screen is read.
+void Settle() { Thread.Sleep(200); main.Invoke(() => 0); }
+
+// Android's main thread: runs what is posted to it one by one; `await` and Device.BeginInvokeOnMainThread come back here.
+class MainThread : SynchronizationContext
+{
+    readonly BlockingCollection<(SendOrPostCallback work, object state)> queue = new BlockingCollection<(SendOrPostCallback, object)>();
+
+    public override void Post(SendOrPostCallback d, object state) => queue.Add((d, state));
+    public override SynchronizationContext CreateCopy() => this;
+
+    public void Run()
+    {
+        SetSynchronizationContext(this);
+        foreach (var (work, state) in queue.GetConsumingEnumerable())
+            try { work(state); }
+            catch (Exception e) { Console.WriteLine("!! exception on the main thread: " + e); }
+    }
+
+    public T Invoke<T>(Func<T> f)
+    {
+        T result = default;
+        Exception error = null;
+        using var done = new ManualResetEventSlim();
+        Post(_ => { try { result = f(); } catch (Exception e) { error = e; } finally { done.Set(); } }, null);
+        done.Wait();
+        if (error != null) Console.WriteLine("!! " + error);
+        return result;
+    }
+}
