@@ -195,10 +195,10 @@ namespace RenteRo.Views.Notification
 				this.activityIndicator.IsRunning = false;
 			});
 
-			if (viewModel.Items.Count() == 0)
+			Device.BeginInvokeOnMainThread(() => { if (viewModel.Items.Count() == 0)
 			{
 				DEVICE.ToastLong("Нет уведомлений", this);
-			}
+			} });
 
 		}
 

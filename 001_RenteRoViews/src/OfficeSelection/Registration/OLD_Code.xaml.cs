@@ -42,7 +42,7 @@ namespace RenteRo.Views.OfficeSelection.Registration {
 
 			if (string.IsNullOrWhiteSpace(phone)||!phone.StartsWith("wait")) {
 				
-				await Navigation.PushAsync(new OLD_Code());
+				await Navigation.PushAsync(new OLD_Phone());
 				Navigation.RemovePage(this);
 				
 				return;

@@ -65,7 +65,7 @@ namespace RenteRo.Views.OfficeSelection.Registration
                 IsBusy = true;
                 var answerr = await HTTP.REQUEST<string>("AuthOne", parametrs, runAction, false);
                 IsBusy = false;
-                if (answerr != "0")
+                if (answerr != null)
                 {
                     Methods.ErrorAction(answerr ?? "Запрос не прошел, повторите отправку!", this);
                     btn.IsEnabled = true;
