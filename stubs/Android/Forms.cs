@@ -139,9 +139,11 @@ namespace Xamarin.Forms.Platform.Android
         protected override void OnResume() { if (paused) { paused = false; application?.SendResume(); } TextScreen.Sync(); }
         protected override void OnPause() { paused = true; application?.SendSleep(); }
 
-        // The top modal page, else the main page, handles back (NavigationPage pops, FlyoutPage closes its menu); unhandled, Android's default runs.
+        // An open side menu closes; else the top modal page, else the main page, handles back (NavigationPage pops, FlyoutPage closes its menu); unhandled, Android's default runs.
         public override void OnBackPressed()
         {
+            var menu = TextScreen.OpenMenu();
+            if (menu != null) { TextScreen.CloseMenu(menu); return; }
             var navigation = application?.MainPage?.Navigation;
             var modal = navigation?.ModalStack.LastOrDefault();
             if (modal != null) { if (!modal.SendBackButtonPressed()) navigation.PopModalAsync(); return; }

@@ -90,6 +90,16 @@ namespace Xamarin.Forms.Platform.Android
         static Page Detail(Page p) => p is FlyoutPage f ? f.Detail : p.GetType().GetProperty("Detail")?.GetValue(p) as Page;
         static PropertyInfo Presented(Page p) => Flyout(p) == null ? null : p.GetType().GetProperty("IsPresented");
 
+        // The open side menu (Android's drawer), if one is on screen.
+        internal static Page OpenMenu()
+        {
+            var list = new List<Page>();
+            Walk(TopPage, list);
+            return list.FirstOrDefault(p => Presented(p) != null && (bool)Presented(p).GetValue(p));
+        }
+
+        internal static void CloseMenu(Page p) => Presented(p).SetValue(p, false);
+
         static void Walk(Page p, List<Page> list)
         {
             if (p == null) return;
@@ -105,6 +115,7 @@ namespace Xamarin.Forms.Platform.Android
             var now = new List<Page>();
             if (!Closed) Walk(TopPage, now);
             foreach (var p in chain.AsEnumerable().Reverse().Where(p => !now.Contains(p)).ToList()) p.SendDisappearing();
+            foreach (var p in now.Concat(new[] { TopPopup }).Where(p => p != null && !p.IsPlatformEnabled)) p.IsPlatformEnabled = true;
             foreach (var p in now.Where(p => !chain.Contains(p)).ToList()) p.SendAppearing();
             chain = now;
         }
@@ -139,7 +150,7 @@ namespace Xamarin.Forms.Platform.Android
                 foreach (var line in layers[i].body())
                 {
                     if (i == layers.Count - 1 && (line.Tap != null || line.Element != null)) { line.N = ++n; marks.Add(line); }
-                    sb.Append(line.Indent).Append(line.N > 0 ? $"[{line.N}] " : "").Append(line.Kind).Append(": ").AppendLine(line.Text);
+                    sb.Append(line.Indent).Append(line.N > 0 ? $"[{line.N}] " : "").Append(line.Kind).AppendLine(line.Text == null ? "" : ": " + line.Text);
                 }
             }
             if (message.text != null && message.until > DateTime.Now) sb.AppendLine($"{message.kind}: {message.text}");
@@ -173,7 +184,7 @@ namespace Xamarin.Forms.Platform.Android
                 else break;
                 if (page == null) return lines;
             }
-            lines.Insert(0, new Line { Kind = "== Page " + page.GetType().Name, Text = page.Title });
+            lines.Insert(0, new Line { Kind = "== Page " + page.GetType().Name + (string.IsNullOrEmpty(page.Title) ? "" : ": " + page.Title) });
             foreach (var item in owners.SelectMany(o => o.ToolbarItems))
             {
                 var ti = item;
@@ -263,17 +274,17 @@ namespace Xamarin.Forms.Platform.Android
                 return;
             }
             var children = ((IElementController)e).LogicalChildren;
-            if (tapped != null) Row(e, null, tapped, indent, lines, children);
+            if (tapped != null) Row(e, null, tapped, indent, lines, children, "Tap");
             else foreach (var child in children) Add(child, indent, lines);
         }
 
         // A list row or a tappable group: one line with its texts, then what inside it can be tapped, typed into or seen.
-        static void Row(Element content, string text, Action tap, string indent, List<Line> lines, IEnumerable<Element> children = null)
+        static void Row(Element content, string text, Action tap, string indent, List<Line> lines, IEnumerable<Element> children = null, string kind = "Row")
         {
             var inner = new List<Line>();
             foreach (var child in children ?? new[] { content }) Add(child, indent + "  ", inner);
             var joined = text ?? string.Join(" | ", inner.Where(l => l.Kind == "Label" || l.Kind == "Button").Select(l => l.Text).Where(t => t != ""));
-            lines.Add(new Line { Indent = indent, Kind = tap == null ? "Item" : "Row", Text = joined, Tap = tap });
+            lines.Add(new Line { Indent = indent, Kind = tap == null ? "Item" : kind, Text = joined, Tap = tap });
             lines.AddRange(inner.Where(l => !(l.Kind == "Label" && l.Tap == null)));
         }
 
@@ -285,7 +296,7 @@ namespace Xamarin.Forms.Platform.Android
             Render();
             var pool = marks.Where(ok ?? (_ => true)).ToList();
             if (int.TryParse(what, out var n)) return pool.FirstOrDefault(m => m.N == n);
-            return pool.FirstOrDefault(m => m.Text == what) ?? pool.Where(m => m.Text.Contains(what, StringComparison.OrdinalIgnoreCase)).OrderBy(m => m.Text.Length).FirstOrDefault();
+            return pool.FirstOrDefault(m => m.Text == what) ?? pool.Where(m => $"{m.Kind}: {m.Text}".Contains(what, StringComparison.OrdinalIgnoreCase)).OrderBy(m => m.Text?.Length).FirstOrDefault();
         }
 
         // Is the text on screen, or was it shown since the last command (a toast, a notification)?

@@ -17,9 +17,12 @@ for (int i = 0; i + 1 < args.Length; i += 2)
         case "--api": api = int.Parse(args[i + 1]); break;
     }
 
-// The app's files folder is what Android calls the app's home (Environment.SpecialFolder.Personal).
+// The app's files folder is where Environment.SpecialFolder.Personal points on Android; here .NET takes it from the XDG documents folder.
 Directory.CreateDirectory(data);
-Environment.SetEnvironmentVariable("HOME", data);
+var xdg = Path.Combine(Path.GetTempPath(), "RenteRoPhone-xdg-" + data.Aggregate(17u, (h, c) => h * 31 + c));
+Directory.CreateDirectory(xdg);
+File.WriteAllText(Path.Combine(xdg, "user-dirs.dirs"), $"XDG_DOCUMENTS_DIR=\"{data}\"\n");
+Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", xdg);
 Android.OS.Build.VERSION.SdkInt = (Android.OS.BuildVersionCodes)api;
 if (server != null)
 {

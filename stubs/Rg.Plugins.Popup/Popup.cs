@@ -52,6 +52,9 @@ namespace Rg.Plugins.Popup.Pages
     public class PopupPage : ContentPage
     {
         public Animations.IPopupAnimation Animation { get; set; }
+
+        // A popup is not on the navigation stack: by default back closes it (Popup.SendBackPressed), not a page.
+        protected override bool OnBackButtonPressed() => false;
     }
 }
 

@@ -29,7 +29,7 @@ namespace RenteRo
                     lock (locker)
                     {
                         database = RenteRo.DATABASE.lazyInitializerAsync.Value;
-                        _createTables();
+                        Task.Run(() => _createTables()).Wait();
                     }
                 }
 
@@ -77,7 +77,7 @@ namespace RenteRo
                     }
                 }
 
-                private async void _createTables()
+                private async Task _createTables()
                 {
                     await database.CreateTableAsync<APIData>();
                     await database.CreateIndexAsync<APIData>(x => x.Key);

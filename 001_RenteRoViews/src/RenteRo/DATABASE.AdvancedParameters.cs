@@ -56,7 +56,7 @@ namespace RenteRo
                     lock (locker)
                     {
                         database = RenteRo.DATABASE.lazyInitializerAsync.Value;
-                        _createTables();
+                        Task.Run(() => _createTables()).Wait();
                     }
                 }
                 /// <summary>
@@ -96,7 +96,7 @@ namespace RenteRo
                 /// <summary>
                 /// Adds a separate index on each column of the lookup triple.
                 /// </summary>
-                private async void _createTables()
+                private async Task _createTables()
                 {
                     await database.CreateTableAsync<AdvancedParameters>();
                     await database.CreateIndexAsync<AdvancedParameters>(x => x.RefName);

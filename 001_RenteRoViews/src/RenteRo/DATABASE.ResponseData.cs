@@ -32,7 +32,7 @@ namespace RenteRo
                     lock (locker)
                     {
                         database = RenteRo.DATABASE.lazyInitializerAsync.Value;
-                        _createTables();
+                        Task.Run(() => _createTables()).Wait();
                     }
                 }
 
@@ -80,7 +80,7 @@ namespace RenteRo
                     return await database.DeleteAllAsync<ResponseData>();
                 }
 
-                private async void _createTables()
+                private async Task _createTables()
                 {
                     await database.CreateTableAsync<ResponseData>();
                     await database.CreateIndexAsync<ResponseData>(x => x.Key);
