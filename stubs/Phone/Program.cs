@@ -75,8 +75,8 @@ while ((line = Console.ReadLine()) != null)
 }
 return 0;
 
-// Lets what the command set going on the main thread run before the screen is read.
-void Settle() { Thread.Sleep(200); main.Invoke(() => 0); }
+// Lets what the command set going on the main thread run before the screen is read; a person takes longer than the app's 500 ms tap guard between taps.
+void Settle() { Thread.Sleep(600); main.Invoke(() => 0); }
 
 // Android's main thread: runs what is posted to it one by one; `await` and Device.BeginInvokeOnMainThread come back here.
 class MainThread : SynchronizationContext

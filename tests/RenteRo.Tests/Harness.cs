@@ -91,7 +91,7 @@ namespace RenteRo.Tests
             var port = Proc.FreePort();
             Address = $"http://127.0.0.1:{port}";
             Server = new Proc("Server", $"--port {port}");
-            Server.Expect(@"\d+", 30);
+            Server.Expect("listening", 30);
         }
 
         public Proc StartPhone(string args = "")
