@@ -18,6 +18,7 @@ namespace RenteRo.Droid
             LoadApplication(new App());
             if ((int)Build.VERSION.SdkInt >= 21) NotificationJob.Init();
             else AlarmNotifyReceiver.Init();
+            TimeBroadcastReceiver.Init();
         }
 
         public override void OnBackPressed() => Rg.Plugins.Popup.Popup.SendBackPressed(base.OnBackPressed);

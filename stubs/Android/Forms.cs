@@ -26,6 +26,7 @@ namespace Xamarin.Forms
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
             DependencyService.Register<IDeserializer, Deserializer>();
+            Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
             TextScreen.Listen();
         }
 
@@ -119,6 +120,15 @@ namespace Xamarin.Forms
     }
 }
 
+namespace Xamarin.Forms
+{
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class ExportRendererAttribute : HandlerAttribute
+    {
+        public ExportRendererAttribute(Type handler, Type target) : base(handler, target) { }
+    }
+}
+
 namespace Xamarin.Forms.Platform.Android
 {
     public class FormsAppCompatActivity : global::Android.App.Activity
@@ -164,5 +174,16 @@ namespace Xamarin.Forms.Platform.Android
         public WebViewRenderer(global::Android.Content.Context context) { }
         public global::Android.Webkit.WebView Control { get; } = new global::Android.Webkit.WebView();
         protected virtual void OnElementChanged(ElementChangedEventArgs<WebView> e) { }
+
+        // A WebView that comes on screen gets its renderer once: the one the app exports, else this one.
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<WebView, WebViewRenderer> renderers = new System.Runtime.CompilerServices.ConditionalWeakTable<WebView, WebViewRenderer>();
+        internal static void Attach(WebView view)
+        {
+            if (renderers.TryGetValue(view, out _)) return;
+            var type = Registrar.Registered.GetHandlerTypeForObject(view);
+            var renderer = type != null && typeof(WebViewRenderer).IsAssignableFrom(type) ? (WebViewRenderer)Activator.CreateInstance(type, (global::Android.Content.Context)TextScreen.Activity) : new WebViewRenderer(TextScreen.Activity);
+            renderers.Add(view, renderer);
+            renderer.OnElementChanged(new ElementChangedEventArgs<WebView>(null, view));
+        }
     }
 }

@@ -349,7 +349,7 @@ namespace Android.Webkit
         public WebSettings Settings { get; } = new WebSettings();
         public void SetWebViewClient(WebViewClient client) { }
         public void SetWebChromeClient(WebChromeClient client) { }
-        public void ClearCache(bool includeDiskFiles) { }
+        public void ClearCache(bool includeDiskFiles) => Screen.Event("WebView: cache cleared");
     }
 }
 

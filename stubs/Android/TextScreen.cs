@@ -237,6 +237,7 @@ namespace Xamarin.Forms.Platform.Android
                 case CheckBox cb: L("CheckBox", cb.IsChecked ? "on" : "off", () => cb.IsChecked = !cb.IsChecked); return;
                 case ActivityIndicator ai: if (ai.IsRunning) L("Busy", "..."); return;
                 case WebView wv:
+                    WebViewRenderer.Attach(wv);
                     L("WebView", wv.Source is UrlWebViewSource u ? u.Url : wv.Source is HtmlWebViewSource h ? Flat(Regex.Replace(h.Html ?? "", "<[^>]*>", " ")) : "");
                     return;
                 case ListView lv:
@@ -396,7 +397,7 @@ namespace Xamarin.Forms.Platform.Android
                     return jobs.Count == 0 ? "!! no job scheduled" : null;
                 case "push":
                     var parts = arg.Split('|', 2);
-                    Make<Firebase.Messaging.FirebaseMessagingService>()?.OnMessageReceived(new Firebase.Messaging.RemoteMessage("phone",
+                    Make<Firebase.Messaging.FirebaseMessagingService>()?.OnMessageReceived(new Firebase.Messaging.RemoteMessage("phone", arg == "" ? null : // `push` alone: a data-only message
                         new Firebase.Messaging.RemoteMessage.Notification { Title = parts[0].Trim(), Body = parts.Length > 1 ? parts[1].Trim() : "" }));
                     return null;
                 case "token":

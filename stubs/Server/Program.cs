@@ -38,6 +38,7 @@ public static partial class Server
     {
         for (int i = 0; i + 1 < args.Length; i++) if (args[i] == "--port") Port = int.Parse(args[i + 1]);
         D = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
+        foreach (var o in D["Offices"]) { o["Host"] = $"127.0.0.1:{Port}"; o["SSL"] = false; }
         StoreRoutes();
         foreach (JObject n in D["Notifications"]) Notify(null, (string)n["Title"], (string)n["Text"], (string)n["TargetType"], null, (DateTime)n["DateCreate"]);
         var http = new HttpListener();
@@ -165,7 +166,7 @@ public static partial class Server
     static JObject Office(JObject o) => new()
     {
         ["Id"] = o["Id"], ["HostDisplayName"] = o["HostDisplayName"], ["Description"] = o["Description"], ["Icon"] = o["Icon"],
-        ["SSL"] = false, ["Host"] = (string)o["Host"] ?? $"127.0.0.1:{Port}", ["Version"] = o["Version"], ["ApiKey"] = o["ApiKey"],
+        ["SSL"] = o["SSL"], ["Host"] = o["Host"], ["Version"] = o["Version"], ["ApiKey"] = o["ApiKey"],
         ["IsDefault"] = false, ["IsOldVersion"] = o["IsOldVersion"]
     };
     static double Km(double la1, double lo1, double la2, double lo2)
@@ -234,6 +235,7 @@ public static partial class Server
                 return Ok(Str(SignIn(UserByPhone(Arg("phone"), true))));
             case "FCMUpdateDeviceToken":
                 if (Tokens.TryGetValue(token, out var fu) && !fu.PushTokens.Contains(Arg("Token") ?? "")) fu.PushTokens.Add(Arg("Token") ?? "");
+                Console.WriteLine($"FCM {fu?.Phone} token {Arg("Token")}");
                 return Ok("true");
         }
         // ----- everything else needs the user -----

@@ -222,7 +222,7 @@ namespace RenteRo.Views.Store
     {
       Common.Methods.TimerKeyPress (() =>
                              {
-                               Update ();
+                               Reload ();
                              });
     }
   }
