@@ -377,6 +377,13 @@ namespace Xamarin.Forms.Platform.Android
                     else if (target is ListView lr) lr.BeginRefresh();
                     else return "!! nothing to refresh";
                     return null;
+                case "scroll": // to the end of the page's list or scroll view, as a finger does: its last row appears
+                    var shown = new List<Page>(); Walk(TopPage, shown);
+                    var sv = Descendants(shown.LastOrDefault()).FirstOrDefault(x => x is ListView || x is ScrollView);
+                    if (sv is ListView ls) { var rows = ((ITemplatedItemsView<Cell>)ls).TemplatedItems; if (rows.Count > 0) ls.SendCellAppearing(rows[rows.Count - 1]); }
+                    else if (sv is ScrollView sc) ((IScrollViewController)sc).SetScrolledPosition(0, Math.Max(sc.ScrollY + 1, sc.ContentSize.Height - sc.Height)); // Forms raises Scrolled only on a move
+                    else return "!! nothing to scroll";
+                    return null;
                 case "boot":
                     foreach (var t in AppTypes.Where(t => typeof(Ctx.BroadcastReceiver).IsAssignableFrom(t) && t.GetCustomAttributes<global::Android.App.IntentFilterAttribute>().Any(f => f.Actions.Contains(Ctx.Intent.ActionBootCompleted))))
                         ((Ctx.BroadcastReceiver)Activator.CreateInstance(t)).OnReceive(App, new Ctx.Intent(Ctx.Intent.ActionBootCompleted));

@@ -275,6 +275,9 @@ public static partial class Server
                     o["Host"] = Arg("host") ?? $"localhost:{Port}";
                     return Ok(Office(o));
                 }
+            case "data": // key, json: merged into what the office serves (objects by field, lists appended)
+                ((JContainer)D[Arg("key")]).Merge(JToken.Parse(Arg("json") ?? "{}"));
+                return Ok(null);
             case "state":
                 return Ok(JObject.FromObject(new { Users, Notes, Rates }));
         }

@@ -46,7 +46,7 @@ public static partial class Server
             long? id = string.IsNullOrEmpty(P(1)) ? null : Long(P(1));
             var parent = id == null ? null : ById("Texts", id.Value);
             if (id != null && parent == null) return Err("Раздел не найден");
-            var items = D["Texts"].Where(t => (long?)t["ParentId"] == id).OrderBy(t => (int)t["Sequence"]);
+            var items = D["Texts"].Where(t => (long?)t["ParentId"] == id || t == parent && !(bool)t["IsGroup"]).OrderBy(t => (int)t["Sequence"]);
             return Ok(new JObject { ["Parent"] = parent, ["Items"] = Page20(items, Int(P(2))) });
         },
         ["SubmissionForm.Instance"] = () => Ok(RR(Clone("SubmissionForm"))),
@@ -132,7 +132,13 @@ public static partial class Server
             r[U.Id.ToString()] = rate;
             return Ok(Rating(Arg("Rel"), Long(Arg("Id")), BaseRating(Arg("Rel"), Long(Arg("Id")))));
         },
-        ["InfoPage.Controls.Link"] = () => Ok(new JArray()),
+        ["InfoPage.Controls.Link"] = () => // a specialist's card lists the services, a service's card its specialists
+        {
+            long id = Long(P(1)); var svc = P(2) == "Employees" ? null : ById("Services", id);
+            var rows = P(2) == "Employees" ? D["Services"].Where(s => s["Employees"].Any(x => (long)x == id)).Select(s => ((string)s["Name"], Money((decimal)s["Price"])))
+                : D["Employees"].Where(e => svc != null && svc["Employees"].Any(x => (int)x == (int)e["Id"])).Select(e => ((string)e["FIO"], "Специалист"));
+            return Ok(new JArray(rows.Select((r, i) => new JObject { ["Id"] = i + 1, ["Items"] = new JArray(TextRow("title", r.Item1), TextRow("text", r.Item2)) })));
+        },
         // ----- visit reservation -----
         ["VisitReservation.VisitReservationPage"] = () => Ok(Clone("VisitPage")),
         ["VisitReservation.VisitReservationPage.ReservationActual"] = () =>

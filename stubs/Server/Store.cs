@@ -13,7 +13,7 @@ public static partial class Server
             int dep = Int(P(1)), offset = Int(P(2)), sort = Int(P(4)); var q = P(3) ?? "";
             var items = D["PriceList"].Where(p => (int)p["Departament"] == dep && ((string)p["Name"]).Contains(q, StringComparison.OrdinalIgnoreCase));
             items = sort switch { 1 => items.OrderBy(p => (decimal)p["Price"]), 2 => items.OrderByDescending(p => (decimal)p["Price"]), _ => items.OrderBy(p => (string)p["Name"]) };
-            return Ok(new JObject { ["OrderResultResponse"] = CartResult(null), ["Items"] = Page20(items.Select(p => PriceItem((JObject)p)), offset),
+            return Ok(new JObject { ["OrderResultResponse"] = CartResult(null), ["Items"] = new JArray(items.Skip(offset).Take(3).Select(p => PriceItem((JObject)p))), // pages of 3
                 ["Sorted"] = new JArray("По названию", "Сначала дешевле", "Сначала дороже") });
         };
         Routes["Store.PriceItem"] = () =>
@@ -70,11 +70,15 @@ public static partial class Server
         {
             if (U.Cart.Count == 0) return Ok(new JObject { ["Error"] = 1, ["Description"] = "Корзина пуста" });
             var cart = Cart();
-            var o = new JObject { ["Id"] = ++NextId, ["Date"] = Dt(DateTime.Now), ["Amount"] = cart["Amount"], ["Status"] = "Не оплачен", ["Items"] = new JArray(U.Cart.Select(l => l.DeepClone())) };
+            // single visits ("services") are reserved and paid at the office; anything else is bought now
+            bool reserve = U.Cart.All(l => (string)l["NomenclatureType"] == "services"), deposit = U.Cart.Any(l => (string)l["NomenclatureType"] == "deposit");
+            var o = new JObject { ["Id"] = ++NextId, ["Date"] = Dt(DateTime.Now), ["Amount"] = cart["Amount"], ["Status"] = reserve ? "Забронирован" : "Не оплачен", ["Items"] = new JArray(U.Cart.Select(l => l.DeepClone())) };
             U.Orders.Add(o);
-            Console.WriteLine($"ORDER {U.Phone} №{o["Id"]} {Money((decimal)o["Amount"])}");
-            return Ok(new JObject { ["Error"] = 0, ["Description"] = null, ["MobilAppOrdersId"] = o["Id"], ["ErrorRedirectUrl"] = null, ["SubmitType"] = 1, ["BannerTimeout"] = 3000,
-                ["BrowserType"] = 1, ["BrowserUrl"] = $"http://127.0.0.1:{Port}/pay/{o["Id"]}", ["BrowserUrlForExit"] = $"http://127.0.0.1:{Port}/pay/exit" });
+            if (reserve) U.Cart.Clear();
+            Console.WriteLine($"ORDER {U.Phone} №{o["Id"]} {Money((decimal)o["Amount"])} {o["Status"]}");
+            return Ok(new JObject { ["Error"] = 0, ["Description"] = reserve ? $"Заказ №{o["Id"]} забронирован, оплата в офисе" : null, ["MobilAppOrdersId"] = o["Id"], ["ErrorRedirectUrl"] = null,
+                ["SubmitType"] = reserve ? 0 : 1, ["BannerTimeout"] = 3000, // a deposit is paid on the bank's page in the phone's browser, goods in the app
+                ["BrowserType"] = deposit ? 0 : 1, ["BrowserUrl"] = $"http://127.0.0.1:{Port}/pay/{o["Id"]}", ["BrowserUrlForExit"] = $"http://127.0.0.1:{Port}/pay/exit" });
         };
         Routes["Store.OwnerBrowser.Find"] = () =>
         {

@@ -21,7 +21,7 @@ namespace RenteRo.Views.Home
             Ref = this;
             BindingContext = viewModel = new Model();
             viewModel.LoadItemsCommand = new Command(() => {
-                viewModel = new Model();
+                BindingContext = viewModel = new Model { LoadItemsCommand = viewModel.LoadItemsCommand };
                 _update();
             });
             this.StyleSetter();

@@ -23,7 +23,7 @@ namespace RenteRo.Views.ServicesReservation.Employee.Models
         Rating _Rating;
         public Rating Rating { get { return _Rating; } set { _Rating = value; OnPropertyChanged(); } }
 
-        string IPopupInfo.Title { get => FIO; set { } }
+        [JsonIgnore] public string Title { get => FIO; set { } }
         IOrderItem IPopupInfo.OrderItem { get => null; }
 
         public event PropertyChangedEventHandler PropertyChanged;

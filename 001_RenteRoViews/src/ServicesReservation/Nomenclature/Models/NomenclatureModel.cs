@@ -26,7 +26,7 @@ namespace RenteRo.Views.ServicesReservation.Nomenclature.Models
         Rating _Rating;
         public Rating Rating { get { return _Rating; } set { _Rating = value; OnPropertyChanged(); } }
 
-        string IPopupInfo.Title { get => Name; set { } }
+        [JsonIgnore] public string Title { get => Name; set { } }
         IOrderItem IPopupInfo.OrderItem { get => null; }
 
         public event PropertyChangedEventHandler PropertyChanged;
