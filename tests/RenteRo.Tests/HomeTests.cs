@@ -1,0 +1,200 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using Xunit;
+
+namespace RenteRo.Tests
+{
+    public class HomeTests
+    {
+        // A server admin path (notify, data, state): what the office changes or holds between two loads.
+        static string Admin(Rig rig, string what, params string[] pairs)
+        {
+            using var http = new HttpClient();
+            var form = new FormUrlEncodedContent(Enumerable.Range(0, pairs.Length / 2).Select(i => new KeyValuePair<string, string>(pairs[2 * i], pairs[2 * i + 1])));
+            return http.PostAsync(rig.Address + "/admin/" + what, form).Result.Content.ReadAsStringAsync().Result;
+        }
+
+        static Proc Home(Rig rig, string number)
+        {
+            var phone = rig.StartPhone();
+            SignUpTests.SignUp(rig, number);
+            return phone;
+        }
+
+        [Fact]
+        public void MenuOpensEveryKindRedirectsAndDialsOffice()
+        {
+            using var rig = new Rig();
+            var phone = Home(rig, "9200000001");
+            phone.Do("menu", "Tap: Настройки");
+            foreach (var (item, page) in new[] {
+                ("Магазин", "Row: Абонементы"), ("Запись на услуги", "Row: Массаж"), ("Мои записи", "Tab: Групповые"),
+                ("Расписание", "Row: Групповые занятия"), ("Запись на визит", "== Page VisitReservationPage"),
+                ("История покупок", "== Page HistoryBrowser"), ("Оповещения", "== Page History: Оповещения"),
+                ("Обратная связь", "== Page CommentRouter"), ("Информация", "== Page TextContentPage: Разделы"),
+                ("Настройки", "== Page Settings"), ("Личные данные", "== Page PersonalDataEditPage") })
+            {
+                phone.Do("tap " + item, page);
+                phone.Do("back", "Menu: open");
+            }
+            phone.Do("tap phoneDialer.png", @">> Dial: tel:\+79990000007");
+        }
+
+        [Fact]
+        public void HomeShowsSectionsAndRefreshShowsNewDataAndUpdatePromptOnce()
+        {
+            using var rig = new Rig();
+            var phone = Home(rig, "9200000002");
+            var screen = phone.Do("wait Абонемент на месяц 10", "== end");
+            foreach (var part in new[] { "Добро пожаловать!", "Личные данные заполнены на 0%", "пополнить...", "Tap: Запись на визит", "Оцените наш офис",
+                "Мы открылись", "Правила офиса", "Tap: Контакты", "Абонемент на месяц", "Офис на Ленина, ул. Ленина, 1" })
+                Assert.Contains(part, screen);
+            Admin(rig, "notify", "phone", "79200000002", "title", "Свежая новость", "text", "Сегодня");
+            Admin(rig, "data", "key", "Home", "json", "{\"PercentChartIsEnabled\":false,\"ObjectCollection\":{\"AppVersionUpdateInfo\":{\"title\":\"Обновление\",\"text\":\"Вышла новая версия\",\"url\":\"https://example.org/app\"}}}");
+            phone.Do("refresh", "== Alert: Обновление");
+            phone.Do("answer ДА", @">> View: https://example.org/app");
+            screen = phone.Do("wait Свежая новость 10", "== end");
+            Assert.DoesNotContain("заполнены на", screen);
+            screen = phone.Do("refresh", "== end");
+            phone.Send("show");
+            Assert.DoesNotContain("Alert", phone.Expect("== end") + screen);
+        }
+
+        [Fact]
+        public void QuestionnaireSendsOnlyGivenAnswersAndHidesCard()
+        {
+            using var rig = new Rig();
+            var phone = Home(rig, "9200000003");
+            phone.Do("tap Оцените наш офис", "== Page QuestionnairePage");
+            phone.Do("tap 2", "Button: ОТПРАВИТЬ");
+            Assert.DoesNotContain("ОТПРАВИТЬ", phone.Do("tap 2", "== end"));
+            phone.Do("tap 5", "Button: ОТПРАВИТЬ");
+            rig.Server.Send("");
+            phone.Do("tap ОТПРАВИТЬ", "Message: Отправлено!");
+            Assert.Contains("[{\"Id\":5,\"Question\":\"Порекомендуете нас друзьям?\",\"Result\":false}]", rig.Server.Expect("ANSWERS"));
+            Assert.DoesNotContain("Оцените наш офис", phone.Do("answer ОK", "== Page Detail"));
+            Assert.DoesNotContain("Оцените наш офис", phone.Do("refresh", "== end") + phone.Do("show", "== end"));
+        }
+
+        [Fact]
+        public void NotificationsPageFilterAndHiddenCardStaysHiddenAfterRestart()
+        {
+            using var rig = new Rig();
+            var phone = Home(rig, "9200000004");
+            phone.Do("tap close.png", "скрыть уведомление");
+            Assert.DoesNotContain("Мы открылись", phone.Do("answer ДА", "== end"));
+            phone.Send("quit");
+            phone = rig.StartPhone();
+            Assert.DoesNotContain("Мы открылись", phone.Do("wait Абонемент на месяц 30", "== end"));
+            for (int i = 1; i <= 21; i++) Admin(rig, "notify", "phone", "79200000004", "title", "Личное " + i, "text", "т");
+            Admin(rig, "notify", "phone", "79200000004", "title", "Групповое", "text", "т", "target", "ROOM");
+            phone.Do("menu", "Menu: open");
+            var screen = phone.Do("tap Оповещения", "Row: Л .* Личное 3 ");
+            Assert.DoesNotContain("Мы открылись", screen);
+            phone.Do("scroll", "Row: О .* Мы открылись");
+            phone.Do("tap Фильтр", "== ActionSheet");
+            screen = phone.Do("answer По групповым программам", "Row: Г .* Групповое");
+            Assert.DoesNotContain("Личное", screen);
+            phone.Do("tap Фильтр", "== ActionSheet");
+            screen = phone.Do("answer Персональные оповещения", "Row: Л .* Личное 1 ");
+            Assert.DoesNotContain("Групповое", screen);
+        }
+
+        [Fact]
+        public void SettingsSwitchSyncsAndClearedCacheLeavesOfflineHomeEmpty()
+        {
+            using var rig = new Rig();
+            var phone = Home(rig, "9200000005");
+            phone.Do("menu", "Menu: open");
+            phone.Do("tap Настройки", @"\[2\] Switch: on");
+            phone.Do("tap 2", @"\[2\] Switch: off");
+            Assert.Contains("\"Notification_PERSONAL\":false", Admin(rig, "state"));
+            phone.Do("tap Очистить кеш", "Message: Кеш очищен");
+            phone.Do("answer ОK", "== Page Settings");
+            phone.Send("quit");
+            rig.Server.Dispose();
+            phone = rig.StartPhone();
+            Assert.DoesNotContain("Добро пожаловать!", phone.Do("wait главное меню 40", "== Page Detail", 40));
+            phone.Do("menu", "Menu: open");
+            phone.Do("tap открыть настройки", "== Page Settings");
+            phone.Do("show", @"\[2\] Switch: off");
+        }
+
+        [Fact]
+        public void AddRegistrationOpensRegionsAndDeleteAccountSignsOut()
+        {
+            using var rig = new Rig();
+            var phone = Home(rig, "9200000006");
+            phone.Do("menu", "Menu: open");
+            phone.Do("tap Настройки", "== Page Settings");
+            phone.Do("tap Добавить регистрацию", "Row: Москва");
+            phone.Do("tap Москва", "== Page City");
+            phone.Do("tap Москва", "== Page Offices");
+            phone.Do("tap Офис на Ленина", "== Page Detail");
+            phone.Do("menu", "Menu: open");
+            phone.Do("tap Настройки", "== Page Settings");
+            phone.Do("tap Удалить аккаунт", "Сбросить регистрацию");
+            phone.Do("answer ДА", "== Page LocationPage");
+            phone.Send("quit");
+            rig.StartPhone().Do("wait Найти в списке 30", "== Page LocationPage");
+        }
+
+        [Fact]
+        public void PersonalDataRejectedThenSavedAndReloaded()
+        {
+            using var rig = new Rig();
+            var phone = Home(rig, "9200000007");
+            phone.Do("menu", "Menu: open");
+            phone.Do("tap Личные данные", "Button: Сохранить");
+            phone.Do("tap Сохранить", "== Popup PrivacyPolicyPopupPage");
+            Assert.DoesNotContain("== Popup", phone.Do("tap Отмена", "== end"));
+            phone.Do("type 1 Иванов", "Entry: Иванов");
+            phone.Do("tap Сохранить", "Button: Продолжить");
+            phone.Do("tap Продолжить", "Message: Заполните обязательные поля");
+            phone.Do("answer ОK", "Label: Поле обязательно");
+            phone.Do("type 2 Пётр", "Entry: Пётр");
+            phone.Do("tap Сохранить", "Button: Продолжить");
+            phone.Do("tap Продолжить", "Message: Данные сохранены");
+            phone.Do("answer ОK", "Menu: open");
+            var screen = phone.Do("tap Личные данные", "Entry: Пётр");
+            Assert.Contains("Entry: Иванов", screen);
+        }
+
+        [Fact]
+        public void TextContentRootPagesByIdAndImageCarousel()
+        {
+            using var rig = new Rig();
+            var phone = Home(rig, "9200000008");
+            Admin(rig, "data", "key", "Texts", "json", "[" + string.Join(",", Enumerable.Range(1, 20).Select(i =>
+                $"{{\"Id\":{200 + i},\"ParentId\":null,\"IsGroup\":false,\"Name\":\"N\",\"Sequence\":{2 + i},\"Items\":[{{\"Name\":\"title\",\"Value\":\"Заметка {i}.\"}}]}}")) + "]");
+            phone.Do("tap Правила офиса", "Label: Приходите за 10 минут до начала.");
+            phone.Do("back", "== Page Detail");
+            phone.Do("menu", "Menu: open");
+            var screen = phone.Do("tap Информация", "Label: Заметка 18.");
+            Assert.DoesNotContain("Заметка 19.", screen);
+            phone.Do("scroll", "Label: Заметка 20.");
+            phone.Do("tap подробнее...", "Image: map.png");
+            screen = phone.Do("tap map.png", "== Page ImageCarouselPage");
+            Assert.Contains("Image: rules.png", screen);
+            phone.Do("tap map.png", "== Page TextContentPage: Об офисе");
+        }
+
+        [Fact]
+        public void FeedbackSendsTextButNotEmpty()
+        {
+            using var rig = new Rig();
+            var phone = Home(rig, "9200000009");
+            phone.Do("menu", "Menu: open");
+            phone.Do("tap Обратная связь", "Tap: Жалоба");
+            phone.Do("tap Жалоба", "== Page Comment: Жалоба");
+            rig.Server.Send("");
+            phone.Do("tap Отправить сообщение", "Message: Отсутствует текст сообщения!");
+            phone.Do("answer ОK", "== Page Comment");
+            phone.Do("type 3 Грязно в зале", "Грязно в зале");
+            phone.Do("tap Отправить сообщение", "Message: Сообщение отправлено!");
+            Assert.Contains("[Жалоба] Грязно в зале", rig.Server.Expect("COMMENT .*"));
+            Assert.DoesNotContain("COMMENT +79200000009 [Жалоба] \n", rig.Server.Output);
+        }
+    }
+}
