@@ -33,6 +33,8 @@ public static partial class Server
     static List<string> Vals;
     static int RouteAt;
     static User U;
+    static string Via; // the address the request came to
+    static readonly List<(string Path, string Answer)> Fails = new(); // answers queued by /admin/fail
 
     public static void Main(string[] args)
     {
@@ -69,6 +71,7 @@ public static partial class Server
             lock (L)
             {
                 F = new(); foreach (var kv in form) F.TryAdd(kv.Key, kv.Value);
+                Via = ctx.Request.Url.Authority;
                 Vals = form.Select(kv => kv.Value).ToList();
                 int at = path.IndexOf("/MobileAPP/", StringComparison.OrdinalIgnoreCase);
                 if (at >= 0) body = Office(path[(at + 11)..].Trim('/'), ctx.Request.Headers["x-user-token"] ?? "", ctx.Request.Headers["x-device-uuid"] ?? "", ref status);
@@ -178,6 +181,8 @@ public static partial class Server
     static string Office(string uri, string token, string uuid, ref int status)
     {
         token = token.Trim();
+        int fail = Fails.FindIndex(f => f.Path == "" || f.Path == uri || Vals.Contains(f.Path));
+        if (fail >= 0) { var a = Fails[fail].Answer; Fails.RemoveAt(fail); return a; }
         switch (uri)
         {
             case "Host":
@@ -278,6 +283,17 @@ public static partial class Server
             case "data": // key, json: merged into what the office serves (objects by field, lists appended)
                 ((JContainer)D[Arg("key")]).Merge(JToken.Parse(Arg("json") ?? "{}"));
                 return Ok(null);
+            case "fail": // error, message, data, path (office path or Model route; none = any): the next such request gets this answer
+                Fails.Add((Arg("path") ?? "", Env(Int(Arg("error")), Arg("message"), Arg("data"))));
+                return Ok(null);
+            case "revoke": // phone: the user's tokens stop being valid (the office signed the user out)
+                {
+                    var u = UserByPhone(Arg("phone") ?? "", false);
+                    if (u == null) return Err("Нет такого пользователя");
+                    foreach (var t in u.Tokens) Tokens.Remove(t);
+                    u.Tokens.Clear();
+                    return Ok(null);
+                }
             case "state":
                 return Ok(JObject.FromObject(new { Users, Notes, Rates }));
         }

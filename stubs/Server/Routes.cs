@@ -7,7 +7,7 @@ public static partial class Server
     static readonly Dictionary<string, Func<string>> Routes = new()
     {
         // ----- device, home, menu -----
-        ["Device.Settings.Syncing"] = () => { if (Arg("Data") is string s && s.StartsWith("{")) U.Settings = JObject.Parse(s); return Ok(null); },
+        ["Device.Settings.Syncing"] = () => { if (Arg("Data") is string s && s.StartsWith("{")) U.Settings = JObject.Parse(s); Console.WriteLine($"SETTINGS {U.Phone} via {Via}"); return Ok(null); },
         ["HomePage.GeneralMenu"] = () => Ok(Clone("Menu")),
         ["HomePage.Detail"] = () => Ok(Clone("Home")),
         ["HomePage.LinksToAccordion"] = () => Ok(Clone("Accordion")),

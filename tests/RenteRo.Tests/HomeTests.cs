@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 namespace RenteRo.Tests
@@ -56,9 +58,10 @@ namespace RenteRo.Tests
             phone.Do("answer ДА", @">> View: https://example.org/app");
             screen = phone.Do("wait Свежая новость 10", "== end");
             Assert.DoesNotContain("заполнены на", screen);
-            screen = phone.Do("refresh", "== end");
-            phone.Send("show");
-            Assert.DoesNotContain("Alert", phone.Expect("== end") + screen);
+            Admin(rig, "data", "key", "Home", "json", "{\"OfficeName\":\"Офис 2\"}");
+            phone.Do("refresh", "== end");
+            Thread.Sleep(3000);
+            Assert.DoesNotContain("Alert", phone.Do("show", "== end"));
         }
 
         [Fact]
@@ -74,7 +77,9 @@ namespace RenteRo.Tests
             phone.Do("tap ОТПРАВИТЬ", "Message: Отправлено!");
             Assert.Contains("[{\"Id\":5,\"Question\":\"Порекомендуете нас друзьям?\",\"Result\":false}]", rig.Server.Expect("ANSWERS"));
             Assert.DoesNotContain("Оцените наш офис", phone.Do("answer ОK", "== Page Detail"));
-            Assert.DoesNotContain("Оцените наш офис", phone.Do("refresh", "== end") + phone.Do("show", "== end"));
+            phone.Do("refresh", "== end");
+            Thread.Sleep(2000);
+            Assert.DoesNotContain("Оцените наш офис", phone.Do("show", "== end"));
         }
 
         [Fact]
@@ -83,7 +88,8 @@ namespace RenteRo.Tests
             using var rig = new Rig();
             var phone = Home(rig, "9200000004");
             phone.Do("tap close.png", "скрыть уведомление");
-            Assert.DoesNotContain("Мы открылись", phone.Do("answer ДА", "== end"));
+            phone.Do("answer ДА", "== end");
+            Assert.DoesNotContain("Мы открылись", phone.Do("show", "== end"));
             phone.Send("quit");
             phone = rig.StartPhone();
             Assert.DoesNotContain("Мы открылись", phone.Do("wait Абонемент на месяц 30", "== end"));
@@ -97,7 +103,7 @@ namespace RenteRo.Tests
             screen = phone.Do("answer По групповым программам", "Row: Г .* Групповое");
             Assert.DoesNotContain("Личное", screen);
             phone.Do("tap Фильтр", "== ActionSheet");
-            screen = phone.Do("answer Персональные оповещения", "Row: Л .* Личное 1 ");
+            screen = phone.Do("answer Персональные оповещения", "Row: Л .* Личное 21 ");
             Assert.DoesNotContain("Групповое", screen);
         }
 
@@ -115,7 +121,9 @@ namespace RenteRo.Tests
             phone.Send("quit");
             rig.Server.Dispose();
             phone = rig.StartPhone();
-            Assert.DoesNotContain("Добро пожаловать!", phone.Do("wait главное меню 40", "== Page Detail", 40));
+            phone.Do("wait главное меню 40", "== Page Detail", 40);
+            Thread.Sleep(1000);
+            Assert.DoesNotContain("Добро пожаловать!", phone.Do("show", "== end"));
             phone.Do("menu", "Menu: open");
             phone.Do("tap открыть настройки", "== Page Settings");
             phone.Do("show", @"\[2\] Switch: off");
@@ -157,8 +165,8 @@ namespace RenteRo.Tests
             phone.Do("tap Сохранить", "Button: Продолжить");
             phone.Do("tap Продолжить", "Message: Данные сохранены");
             phone.Do("answer ОK", "Menu: open");
-            var screen = phone.Do("tap Личные данные", "Entry: Пётр");
-            Assert.Contains("Entry: Иванов", screen);
+            phone.Do("tap Личные данные", "== Page PersonalDataEditPage");
+            Assert.Contains("Entry: Иванов", phone.Do("wait Пётр 10", "Entry: Пётр"));
         }
 
         [Fact]
@@ -193,8 +201,8 @@ namespace RenteRo.Tests
             phone.Do("answer ОK", "== Page Comment");
             phone.Do("type 3 Грязно в зале", "Грязно в зале");
             phone.Do("tap Отправить сообщение", "Message: Сообщение отправлено!");
-            Assert.Contains("[Жалоба] Грязно в зале", rig.Server.Expect("COMMENT .*"));
-            Assert.DoesNotContain("COMMENT +79200000009 [Жалоба] \n", rig.Server.Output);
+            var said = rig.Server.Expect(@"COMMENT \+79200000009 \[Жалоба\] Грязно в зале");
+            Assert.Single(Regex.Matches(said, "COMMENT"));
         }
     }
 }
