@@ -241,7 +241,7 @@ public static partial class Server
             case "FCMUpdateDeviceToken":
                 if (Tokens.TryGetValue(token, out var fu) && !fu.PushTokens.Contains(Arg("Token") ?? "")) fu.PushTokens.Add(Arg("Token") ?? "");
                 Console.WriteLine($"FCM {fu?.Phone} token {Arg("Token")}");
-                return Ok("true");
+                return fu == null ? Err("Пользователь не найден") : Ok("true");
         }
         // ----- everything else needs the user -----
         if (token == "" || token.StartsWith("wait"))

@@ -235,11 +235,16 @@ public static partial class Server
             var items = orders.Select(o =>
             {
                 var st = Stack(TextRow("Заказ", "№" + o["Id"]), TextRow("Дата", ((DateTime)o["Date"]).ToString("dd.MM.yyyy HH:mm")), TextRow("Сумма", Money((decimal)o["Amount"])), TextRow("Статус", (string)o["Status"]));
+                var cancel = JsonConvert.SerializeObject(new { MethodName = "SubmitCommand", JsonObject = new { UriPath = "Model", Method = "Store.Order.Cancel", Parameters = new { Id = o["Id"].ToString() }, ConfirmTitle = "Отменить заказ?" } });
+                var sheet = new JObject { ["Title"] = "Заказ №" + o["Id"], ["Cancel"] = "Закрыть", ["Redirect"] = new JObject { ["Состав заказа"] = JsonConvert.SerializeObject(new { MethodName = "Alert",
+                    JsonObject = new { Name = "Заказ №" + o["Id"], Value = string.Join("\n", o["Items"].Select(l => $"{l["Name"]} {l["PriceString"]}")) } }) } };
                 if ((string)o["Status"] == "Не оплачен")
+                {
                     ((JArray)st["Items"]).Add(new JObject { ["Type"] = "Link", ["Render"] = null, ["Model"] = new JObject { ["Obj"] = new JArray(new JObject {
-                        ["Id"] = o["Id"], ["Items"] = new JArray(TextRow("text", "Отменить заказ")),
-                        ["RedirectUrl"] = JsonConvert.SerializeObject(new { MethodName = "SubmitCommand", JsonObject = new { UriPath = "Model", Method = "Store.Order.Cancel", Parameters = new { Id = o["Id"].ToString() }, ConfirmTitle = "Отменить заказ?" } }) }) } });
-                return new JObject { ["Id"] = o["Id"], ["StackProperties"] = null, ["Items"] = new JArray(st) };
+                        ["Id"] = o["Id"], ["Items"] = new JArray(TextRow("text", "Отменить заказ")), ["RedirectUrl"] = cancel }) } });
+                    sheet["Redirect"]["Отменить заказ"] = cancel;
+                }
+                return new JObject { ["Id"] = o["Id"], ["StackProperties"] = null, ["DefaultDisplayActionSheet"] = sheet, ["Items"] = new JArray(st) };
             });
             return Ok(RR(new JObject { ["Title"] = "Мои заказы", ["StackProperties"] = null, ["Filters"] = new JArray("Все", "Не оплачены", "Отменены"),
                 ["Sort"] = new JArray("Сначала новые", "Сначала старые"), ["Items"] = Page20(items, Int(Arg("offset"))) }));

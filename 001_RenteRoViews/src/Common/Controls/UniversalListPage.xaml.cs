@@ -193,6 +193,7 @@ namespace RenteRo.Views.Common.Controls
 
                 var Stack_1 = new StackLayout();
                 Stack_1.PropertySet(item.StackProperties);
+                Stack_1.TapEventAddOrReplace(() => (Stack_1.BindingContext as PageModel.Item)?.DefaultDisplayActionSheet?.Show(this));
 
                 foreach (var _item in item.Items)
                 {
