@@ -253,9 +253,11 @@ public static partial class Server
 
     static string SubmitCommand(JObject cmd)
     {
-        if ((string)cmd["Method"] != "Store.Order.Cancel") return Ok(RR(null, 1, "Команда не поддерживается", true));
+        // a refusal comes as an alert: a plain Description is not shown by the client after a command
+        static string No(string text) { var r = RR(null, 1, text); r["Alert"] = new JObject { ["Description"] = "Уведомление", ["Text"] = text, ["ButtonText"] = "OK" }; return Ok(r); }
+        if ((string)cmd["Method"] != "Store.Order.Cancel") return No("Команда не поддерживается");
         var o = U.Orders.FirstOrDefault(x => (string)x["Id"] == (string)cmd["Parameters"]?["Id"]);
-        if (o == null || (string)o["Status"] != "Не оплачен") return Ok(RR(null, 1, "Заказ не найден", true));
+        if (o == null || (string)o["Status"] != "Не оплачен") return No("Заказ не найден");
         o["Status"] = "Отменён";
         return Ok(RR(null, 0, $"Заказ №{o["Id"]} отменён", true));
     }

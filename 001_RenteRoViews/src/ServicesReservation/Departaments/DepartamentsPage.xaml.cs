@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using RenteRo.Views.Common;
@@ -31,9 +32,17 @@ namespace RenteRo.Views.ServicesReservation.Departaments
         }
 
         ItemsViewModel viewModel;
+        readonly string routeField, route;
+        readonly Func<DepartamentModel, Page> next;
 
-        public DepartamentsPage()
+        public DepartamentsPage() : this("Method", "Index.ServicesReservation.Menu.Departaments", x => new MainPage(x)) { }
+
+        // The rooms' department list is this page with its own route and next page.
+        protected DepartamentsPage(string routeField, string route, Func<DepartamentModel, Page> next)
         {
+            this.routeField = routeField;
+            this.route = route;
+            this.next = next;
             viewModel = new ItemsViewModel();
             this.StyleSetter();
             this.ToolButtonHome();
@@ -54,7 +63,7 @@ namespace RenteRo.Views.ServicesReservation.Departaments
             }
 
             Dictionary<string, string> Get = new Dictionary<string, string>();
-            Get.Add("Method", "Index.ServicesReservation.Menu.Departaments");
+            Get.Add(routeField, route);
 
             string error = await HTTP.REQUEST<ObservableCollection<DepartamentModel>>("Model", Get, _render, true);
 
@@ -92,7 +101,7 @@ namespace RenteRo.Views.ServicesReservation.Departaments
 
             var item = e.Item as DepartamentModel;
 
-            await Navigation.PushAsync(new MainPage(item));
+            await Navigation.PushAsync(next(item));
         }
     }
 }
