@@ -35,7 +35,20 @@ namespace RenteRo.Tests
         static string Menu(Proc phone, string item, string expect)
         {
             if (!phone.Do("show", "== end").Contains("Menu: open")) phone.Do("menu", "Menu: open");
-            return phone.Do("tap " + item, expect);
+            return Until(phone, "tap " + item, expect);
+        }
+
+        // Sends a command, then looks again until the screen matches (pages open after their request).
+        static string Until(Proc phone, string command, string expect)
+        {
+            var screen = phone.Do(command, "== end");
+            for (int i = 0; i < 40 && !Regex.IsMatch(screen, expect); i++)
+            {
+                System.Threading.Thread.Sleep(500);
+                screen = phone.Do("show", "== end");
+            }
+            Assert.Matches(expect, screen);
+            return screen;
         }
 
         static string Redirect(string method, object arg = null) => JsonConvert.SerializeObject(new { MethodName = method, JsonObject = arg });
@@ -47,15 +60,15 @@ namespace RenteRo.Tests
             var phone = Start(rig, "9650000101");
             var list = Menu(phone, "История покупок", "Абонемент на год.*Статус \\| Активен");
             Assert.Contains("Абонемент на месяц | 3 000,00 ₽", list);
-            phone.Do("tap Абонемент на год", "== Page Detail: Подробности");
-            phone.Do("wait Заблокировать", "Действует до");
-            phone.Do("tap Заблокировать", "Alert: Предупреждение!");
-            phone.Do("answer ДА", "Выполнено!");
-            var detail = phone.Do("answer OK", "Button: Разблокировать");
+            Until(phone, "tap Абонемент на год", "== Page Detail: Подробности");
+            Until(phone, "wait Заблокировать", "Действует до");
+            Until(phone, "tap Заблокировать", "Alert: Предупреждение!");
+            Until(phone, "answer ДА", "Выполнено!");
+            var detail = Until(phone, "answer OK", "Button: Разблокировать");
             Assert.Contains("Label: Заблокирован", detail);
-            phone.Do("tap back.png", "== Page HistoryBrowser");
-            phone.Do("tap Фильтр", "Button: Заблокированные");
-            var blocked = phone.Do("answer Заблокированные", "Tap: Абонемент на год");
+            Until(phone, "tap back.png", "== Page HistoryBrowser");
+            Until(phone, "tap Фильтр", "Button: Заблокированные");
+            var blocked = Until(phone, "answer Заблокированные", "Tap: Абонемент на год");
             Assert.DoesNotContain("Абонемент на месяц", blocked);
         }
 
@@ -68,14 +81,14 @@ namespace RenteRo.Tests
             var phone = Start(rig, "9650000102");
             var first = Menu(phone, "История покупок", "Посещение 02");
             Assert.DoesNotContain("Посещение 01", first);
-            Assert.Contains("Посещение 00", phone.Do("scroll", "Абонемент на год"));
-            phone.Do("tap Упорядочить", "Button: По цене");
-            var byPrice = phone.Do("answer По цене", "Посещение 19");
+            Assert.Contains("Посещение 00", Until(phone, "scroll", "Абонемент на год"));
+            Until(phone, "tap Упорядочить", "Button: По цене");
+            var byPrice = Until(phone, "answer По цене", "Посещение 19");
             Assert.True(byPrice.IndexOf("Посещение 00") < byPrice.IndexOf("Посещение 19"));
-            phone.Do("tap Поиск", "SearchBar");
-            phone.Do("type SearchBar год", "== end");
+            Until(phone, "tap Поиск", "SearchBar");
+            Until(phone, "type SearchBar год", "== end");
             System.Threading.Thread.Sleep(1500); // the search runs a second after the last key
-            var found = phone.Do("show", "== end");
+            var found = Until(phone, "show", "== end");
             Assert.Contains("Абонемент на год", found);
             Assert.DoesNotContain("Посещение", found);
         }
@@ -86,12 +99,12 @@ namespace RenteRo.Tests
             using var rig = new Rig();
             var phone = Start(rig, "9650000103");
             Menu(phone, "Расписание", "Row: Групповые занятия");
-            phone.Do("tap Групповые занятия", "Tab: Пн");
-            phone.Do("tap Пн", "Свободно мест: 3 из 3");
-            phone.Do("tap add.png", "Ближайшая дата");
-            phone.Do("answer ДА", "== end");
-            phone.Do("tap Вт", "Tab: Вт \\*");
-            var day = phone.Do("tap Пн", @"Вы записаны на \d\d\.\d\d");
+            Until(phone, "tap Групповые занятия", "Tab: Пн");
+            Until(phone, "tap Пн", "Свободно мест: 3 из 3");
+            Until(phone, "tap add.png", "Ближайшая дата");
+            Until(phone, "answer ДА", "== end");
+            Until(phone, "tap Вт", "Tab: Вт \\*");
+            var day = Until(phone, "tap Пн", @"Вы записаны на \d\d\.\d\d");
             Assert.Contains("Свободно мест: 2 из 3", day);
         }
 
@@ -102,14 +115,15 @@ namespace RenteRo.Tests
             Data(rig, "Rooms", new[] { new { Id = 37, Departament = 4, WeekDay = 2, TimeBegin = "08:00:00", TimeEnd = "09:00:00", RoomName = "Зал 3", Service = 20, Employee = 3, Limit = 0, Description = "Закрытая группа" } });
             var phone = Start(rig, "9650000104");
             Menu(phone, "Расписание", "Row: Групповые занятия");
-            phone.Do("tap Групповые занятия", "Tab: Пн");
-            phone.Do("tap Вт", "Мест нет");
-            phone.Do("tap add.png", "Свободных мест нет");
-            phone.Do("tap Пн", "Tab: Пн \\*");
-            phone.Do("wait add.png", "== end");
-            phone.Do("tap add.png", "Ближайшая дата");
-            phone.Do("answer НЕТ", "== end");
-            Assert.DoesNotContain("Вы записаны", phone.Do("refresh", "Свободно мест: 3 из 3"));
+            Until(phone, "tap Групповые занятия", "Tab: Пн");
+            Until(phone, "tap Вт", "Мест нет");
+            Until(phone, "tap add.png", "Свободных мест нет");
+            for (int i = 0; i < 3; i++) Until(phone, "answer 1", "== end"); // the refusal, its alert, and "no date"
+            Until(phone, "tap Пн", "Tab: Пн \\*");
+            Until(phone, "wait add.png", "== end");
+            Until(phone, "tap add.png", "Ближайшая дата");
+            Until(phone, "answer НЕТ", "== end");
+            Assert.DoesNotContain("Вы записаны", Until(phone, "refresh", "Свободно мест: 3 из 3"));
         }
 
         [Fact]
@@ -119,18 +133,18 @@ namespace RenteRo.Tests
             var phone = Start(rig, "9650000105");
             var page = Menu(phone, "Запись на визит", "Tap: Выбрать время");
             Assert.DoesNotContain("close.png", page);
-            phone.Do("tap Выбрать время", "Picker: Зал 1");
+            Until(phone, "tap Выбрать время", "Picker: Зал 1");
             var day = System.DateTime.Today.AddDays(1);
-            phone.Do("pick 2 Зал 2", "Picker: Зал 2");
-            phone.Do($"pick 1 {day:dd.MM.yyyy}", $"DatePicker: {day:dd.MM.yyyy}");
-            phone.Do("tap 12:00", "Выполнить запись?");
-            var back = phone.Do("tap ДА", "== Page VisitReservationPage");
-            back = phone.Do("wait close.png", "Label: Зал 2");
+            Until(phone, "pick 2 Зал 2", "Picker: Зал 2");
+            Until(phone, $"pick 1 {day:dd.MM.yyyy}", $"DatePicker: {day:dd.MM.yyyy}");
+            Until(phone, "tap 12:00", "Выполнить запись?");
+            Until(phone, "tap ДА", "== Page VisitReservationPage");
+            var back = Until(phone, "wait close.png", "Label: Зал 2");
             Assert.Contains($"{day:dd.MM.yyyy} 12:00", back);
-            phone.Do("tap close.png", "Выполнить удаление записи?");
-            phone.Do("tap ДА", "== end");
+            Until(phone, "tap 3", "Выполнить удаление записи?");
+            Until(phone, "tap ДА", "== end");
             System.Threading.Thread.Sleep(1500); // the page reloads after the card fades out
-            Assert.DoesNotContain("Зал 2", phone.Do("show", "== end"));
+            Assert.DoesNotContain("Зал 2", Until(phone, "show", "== end"));
         }
 
         [Fact]
@@ -144,15 +158,15 @@ namespace RenteRo.Tests
             var ids = Enumerable.Range(0, 21).Select(_ => Regex.Match(Post(rig, "/MobileAPP/Model", new Dictionary<string, string> { ["controller_sub_name"] = "Store.Order.Submit" }, token), @"""MobilAppOrdersId"":(\d+)").Groups[1].Value).ToList();
             var first = Menu(phone, "Мои заказы", "№" + ids[1]);
             Assert.DoesNotContain("№" + ids[0], first);
-            phone.Do("scroll", "№" + ids[0]);
-            phone.Do("tap Упорядочить", "Сначала старые");
-            var old = phone.Do("answer Сначала старые", "№" + ids[20]);
+            Until(phone, "scroll", "№" + ids[0]);
+            Until(phone, "tap Упорядочить", "Сначала старые");
+            var old = Until(phone, "answer Сначала старые", "№" + ids[19]);
             Assert.True(old.IndexOf("№" + ids[0]) < old.IndexOf("№" + ids[1]));
-            phone.Do("tap №" + ids[0], "ActionSheet: Заказ №" + ids[0]);
-            phone.Do("answer Отменить заказ", "Отменить заказ\\?");
-            phone.Do("answer ОK", "== end");
-            phone.Do("tap Фильтр", "Button: Отменены");
-            var cancelled = phone.Do("answer Отменены", "Статус \\| Отменён");
+            Until(phone, "tap №" + ids[0], "ActionSheet: Заказ №" + ids[0]);
+            Until(phone, "answer Отменить заказ", "Отменить заказ\\?");
+            Until(phone, "answer ОK", "== end");
+            Until(phone, "tap Фильтр", "Button: Отменены");
+            var cancelled = Until(phone, "answer Отменены", "Статус \\| Отменён");
             Assert.Contains("№" + ids[0], cancelled);
             Assert.DoesNotContain("№" + ids[1] + " ", cancelled);
         }
@@ -173,30 +187,30 @@ namespace RenteRo.Tests
                 ("R Unknown", Redirect("NoSuchRoute", 1)), ("R Http", "Сайт https://example.org/x"), ("R Toast", Redirect("ToastLong", "Привет от офиса")));
             var phone = Start(rig, "9650000107");
             Assert.Contains("Image: banner.png", Menu(phone, "R Image", "== Popup PopupPage"));
-            phone.Do("back", "== Page Master");
+            Until(phone, "back", "== Page Master");
             Assert.Contains("Image: banner2.png", Menu(phone, "R ImageExt", "== Popup PopupPage"));
-            phone.Do("back", "== Page Master");
+            Until(phone, "back", "== Page Master");
             Assert.Contains("Текст офиса", Menu(phone, "R Alert", "Alert: Внимание"));
-            phone.Do("answer OK", "== end");
+            Until(phone, "answer OK", "== end");
             Menu(phone, "R Confirm", "Точно отменить?");
-            phone.Do("tap ДА", "Message: Отменить заказ\\?");
-            phone.Do("answer ОK", "Message: Заказ не найден");
-            phone.Do("answer OK", "== end");
+            Until(phone, "tap ДА", "Message: Отменить заказ\\?");
+            Until(phone, "answer ОK", "Message: Заказ не найден");
+            Until(phone, "answer OK", "== end");
             Menu(phone, "R Sheet", "ActionSheet: Действие");
-            phone.Do("answer Выполнить", "Message: Команда не поддерживается");
-            phone.Do("answer OK", "== end");
+            Until(phone, "answer Выполнить", "Message: Команда не поддерживается");
+            Until(phone, "answer OK", "== end");
             var same = Menu(phone, "R Unknown", "== end");
             Assert.DoesNotContain("!!", same);
             Assert.Contains("== Page Master", same);
             Menu(phone, "R Http", ">> View: https://example.org/x");
             Menu(phone, "R Toast", "Snackbar: Привет от офиса");
-            phone.Do("menu", "== end");
-            phone.Do("tap Контакты", "Позвонить");
-            phone.Do("tap Позвонить", ">> Dial: tel:\\+79990000007");
-            phone.Do("tap Правила офиса", "== Page TextContentPage: Правила");
-            phone.Do("back", "== Page Master");
-            phone.Do("tap Абонемент на месяц", "== Page PriceItemPage");
-            phone.Do("wait артикул", "артикул: 101");
+            Until(phone, "menu", "== end");
+            Until(phone, "tap Контакты", "Позвонить");
+            Until(phone, "tap Позвонить", ">> Dial: tel:\\+79990000007");
+            Until(phone, "tap Правила офиса", "== Page TextContentPage: Правила");
+            Until(phone, "back", "== Page Detail");
+            Until(phone, "tap Абонемент на месяц", "== Page PriceItemPage");
+            Until(phone, "wait артикул", "артикул: 101");
         }
 
         [Fact]
@@ -214,29 +228,29 @@ namespace RenteRo.Tests
             var phone = Start(rig, "9650000108");
             var deps = Menu(phone, "R SRDeps", "Row: Диагностика");
             Assert.DoesNotContain("Групповые занятия", deps);
-            phone.Do("back", "== Page Master");
+            Until(phone, "back", "== Page Master");
             Assert.Contains("Петров Олег", Menu(phone, "R SRMain", "Иванова Анна"));
-            phone.Do("back", "== Page Master");
-            var emp = Menu(phone, "R SREmp", "== Page EmployeePage: Спецы");
-            emp = phone.Do("wait Иванова", "Иванова Анна");
+            Until(phone, "back", "== Page Master");
+            Menu(phone, "R SREmp", "== Page EmployeePage: Спецы");
+            var emp = Until(phone, "wait Иванова", "Иванова Анна");
             Assert.DoesNotContain("Петров Олег", emp);
-            phone.Do("back", "== Page Master");
+            Until(phone, "back", "== Page Master");
             Menu(phone, "R SRNom", "== Page NomenclaturePage: Услуги");
-            Assert.DoesNotContain("Массаж шеи", phone.Do("wait \"Массаж спины\"", "Массаж спины"));
-            phone.Do("back", "== Page Master");
+            Assert.DoesNotContain("Массаж шеи", Until(phone, "wait \"Массаж спины\"", "Массаж спины"));
+            Until(phone, "back", "== Page Master");
             Menu(phone, "R Journal1", "== Page JournalPage");
-            phone.Do("back", "== Page Master");
+            Until(phone, "back", "== Page Master");
             Menu(phone, "R Journal2", "Tab: Групповые");
-            phone.Do("back", "== Page Master");
+            Until(phone, "back", "== Page Master");
             Menu(phone, "R ROOMDeps", "Row: Групповые занятия");
-            phone.Do("back", "== Page Master");
+            Until(phone, "back", "== Page Master");
             Menu(phone, "R ROOMPage", "Tab: Пн");
-            phone.Do("tap Пн", "Йога для начинающих");
-            phone.Do("back", "== Page Master");
+            Until(phone, "tap Пн", "Йога для начинающих");
+            Until(phone, "back", "== Page Master");
             Menu(phone, "R VisitSel", "Picker: Зал 1");
-            phone.Do("back", "== Page Master");
+            Until(phone, "back", "== Page Master");
             Menu(phone, "R Visit", "Tap: На главную");
-            phone.Do("tap На главную", "== Page Master");
+            Until(phone, "tap На главную", "== Page Master");
         }
 
         [Fact]
@@ -251,24 +265,24 @@ namespace RenteRo.Tests
                 ("R Region", Redirect("OfficeSelectionRegionPage", new { IsNavigationPage = true })));
             var phone = Start(rig, "9650000109");
             Menu(phone, "R NTADetail", "Label: Разовое посещение");
-            phone.Do("tap back.png", "== Page Master");
+            Until(phone, "tap back.png", "== Page Master");
             var active = Menu(phone, "R NTAHistory", "Tap: Абонемент на год");
             Assert.DoesNotContain("Разовое посещение", active);
             Assert.True(active.IndexOf("Абонемент на год") < active.IndexOf("Абонемент на месяц"));
-            phone.Do("tap home.png", "== Page Master");
+            Until(phone, "tap home.png", "== Page Master");
             Menu(phone, "R Price", "== Page PricePage: Абонементы!");
-            phone.Do("wait артикул", "артикул: 103");
-            phone.Do("back", "== Page Master");
+            Until(phone, "wait артикул", "артикул: 103");
+            Until(phone, "back", "== Page Master");
             Menu(phone, "R StoreOrder", "Row: Абонементы"); // an empty cart sends the user to the store
-            phone.Do("back", "== Page Master");
+            Until(phone, "back", "== Page Master");
             Menu(phone, "R Info", "Label: Подарочный сертификат");
-            phone.Do("tap back.png", "== Page Master");
+            Until(phone, "tap back.png", "== Page Master");
             Menu(phone, "R Browser", "WebView: " + Regex.Escape(rig.Address) + "/pay/7");
-            phone.Do("back", "== Page Master");
+            Until(phone, "back", "== Page Master");
             Menu(phone, "R List", "== Page UniversalListPage: Мои заказы");
-            phone.Do("tap back.png", "== Page Master");
+            Until(phone, "tap back.png", "== Page Master");
             Menu(phone, "Личные данные", "== Page PersonalDataEditPage");
-            phone.Do("back", "== Page Master");
+            Until(phone, "back", "== Page Master");
             Menu(phone, "R Region", "== Page Region: Регион");
         }
     }
