@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Net.Http;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
@@ -10,19 +9,9 @@ namespace RenteRo.Tests
     // History browser, room schedule, visit reservation, the universal list page and server-driven redirects.
     public class BrowseTests
     {
-        static readonly HttpClient Http = new HttpClient();
-
-        // Sends the server a form (admin data for the office, or a request as a signed-up user).
-        static string Post(Rig rig, string path, Dictionary<string, string> form, string token = null)
-        {
-            var req = new HttpRequestMessage(HttpMethod.Post, rig.Address + path) { Content = new FormUrlEncodedContent(form) };
-            if (token != null) req.Headers.Add("x-user-token", token);
-            return Http.Send(req).Content.ReadAsStringAsync().Result;
-        }
-
         // Adds entries to what the office serves (lists are appended).
         static void Data(Rig rig, string key, object json) =>
-            Post(rig, "/admin/data", new Dictionary<string, string> { ["key"] = key, ["json"] = JsonConvert.SerializeObject(json) });
+            rig.Post("/admin/data", new Dictionary<string, string> { ["key"] = key, ["json"] = JsonConvert.SerializeObject(json) });
 
         static Proc Start(Rig rig, string number)
         {
@@ -154,8 +143,8 @@ namespace RenteRo.Tests
             var phone = Start(rig, "9650000106");
             var token = Regex.Match(rig.Server.Output, @"SIGNED IN \+79650000106 token (\w+)").Groups[1].Value;
             var model = new Dictionary<string, string> { ["controller_sub_name"] = "Store.Order.Add", ["nomenclature_id"] = "101", ["nomenclature_type"] = "abonement", ["price"] = "3000" };
-            Post(rig, "/MobileAPP/Model", model, token);
-            var ids = Enumerable.Range(0, 21).Select(_ => Regex.Match(Post(rig, "/MobileAPP/Model", new Dictionary<string, string> { ["controller_sub_name"] = "Store.Order.Submit" }, token), @"""MobilAppOrdersId"":(\d+)").Groups[1].Value).ToList();
+            rig.Post("/MobileAPP/Model", model, token);
+            var ids = Enumerable.Range(0, 21).Select(_ => Regex.Match(rig.Post("/MobileAPP/Model", new Dictionary<string, string> { ["controller_sub_name"] = "Store.Order.Submit" }, token), @"""MobilAppOrdersId"":(\d+)").Groups[1].Value).ToList();
             var first = Menu(phone, "Мои заказы", "№" + ids[1]);
             Assert.DoesNotContain("№" + ids[0], first);
             Until(phone, "scroll", "№" + ids[0]);

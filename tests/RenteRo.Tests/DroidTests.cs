@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
@@ -13,8 +12,7 @@ namespace RenteRo.Tests
         {
             var form = new Dictionary<string, string> { ["phone"] = phone, ["title"] = title, ["text"] = text };
             if (redirect != null) form["redirect"] = redirect;
-            using var http = new HttpClient();
-            Assert.Contains("\"error\":0", http.PostAsync(rig.Address + "/admin/notify", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result);
+            Assert.Contains("\"error\":0", rig.Post("/admin/notify", form));
         }
 
         // What the phone shows in a moment after the command.

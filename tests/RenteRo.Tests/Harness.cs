@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -92,6 +94,23 @@ namespace RenteRo.Tests
             Address = $"http://127.0.0.1:{port}";
             Server = new Proc("Server", $"--port {port}");
             Server.Expect("listening", 30);
+        }
+
+        static readonly HttpClient Http = new HttpClient();
+
+        // Posts a form to the server: an admin path that changes what the office holds, or a request as a signed-up user.
+        public string Post(string path, Dictionary<string, string> form, string token = null)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, Address + path) { Content = new FormUrlEncodedContent(form) };
+            if (token != null) request.Headers.Add("x-user-token", token);
+            return Http.Send(request).Content.ReadAsStringAsync().Result;
+        }
+
+        public string Admin(string what, params string[] pairs)
+        {
+            var form = new Dictionary<string, string>();
+            for (int i = 0; i + 1 < pairs.Length; i += 2) form[pairs[i]] = pairs[i + 1];
+            return Post("/admin/" + what, form);
         }
 
         public Proc StartPhone(string args = "")

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
@@ -9,14 +8,6 @@ namespace RenteRo.Tests
 {
     public class HomeTests
     {
-        // A server admin path (notify, data, state): what the office changes or holds between two loads.
-        static string Admin(Rig rig, string what, params string[] pairs)
-        {
-            using var http = new HttpClient();
-            var form = new FormUrlEncodedContent(Enumerable.Range(0, pairs.Length / 2).Select(i => new KeyValuePair<string, string>(pairs[2 * i], pairs[2 * i + 1])));
-            return http.PostAsync(rig.Address + "/admin/" + what, form).Result.Content.ReadAsStringAsync().Result;
-        }
-
         static Proc Home(Rig rig, string number)
         {
             var phone = rig.StartPhone();
@@ -52,13 +43,13 @@ namespace RenteRo.Tests
             foreach (var part in new[] { "Добро пожаловать!", "Личные данные заполнены на 0%", "пополнить...", "Tap: Запись на визит", "Оцените наш офис",
                 "Мы открылись", "Правила офиса", "Tap: Контакты", "Абонемент на месяц", "Офис на Ленина, ул. Ленина, 1" })
                 Assert.Contains(part, screen);
-            Admin(rig, "notify", "phone", "79200000002", "title", "Свежая новость", "text", "Сегодня");
-            Admin(rig, "data", "key", "Home", "json", "{\"PercentChartIsEnabled\":false,\"ObjectCollection\":{\"AppVersionUpdateInfo\":{\"title\":\"Обновление\",\"text\":\"Вышла новая версия\",\"url\":\"https://example.org/app\"}}}");
+            rig.Admin("notify", "phone", "79200000002", "title", "Свежая новость", "text", "Сегодня");
+            rig.Admin("data", "key", "Home", "json", "{\"PercentChartIsEnabled\":false,\"ObjectCollection\":{\"AppVersionUpdateInfo\":{\"title\":\"Обновление\",\"text\":\"Вышла новая версия\",\"url\":\"https://example.org/app\"}}}");
             phone.Do("refresh", "== Alert: Обновление");
             phone.Do("answer ДА", @">> View: https://example.org/app");
             screen = phone.Do("wait Свежая новость 10", "== end");
             Assert.DoesNotContain("заполнены на", screen);
-            Admin(rig, "data", "key", "Home", "json", "{\"OfficeName\":\"Офис 2\"}");
+            rig.Admin("data", "key", "Home", "json", "{\"OfficeName\":\"Офис 2\"}");
             phone.Do("refresh", "== end");
             Thread.Sleep(3000);
             Assert.DoesNotContain("Alert", phone.Do("show", "== end"));
@@ -93,8 +84,8 @@ namespace RenteRo.Tests
             phone.Send("quit");
             phone = rig.StartPhone();
             Assert.DoesNotContain("Мы открылись", phone.Do("wait Абонемент на месяц 30", "== end"));
-            for (int i = 1; i <= 21; i++) Admin(rig, "notify", "phone", "79200000004", "title", "Личное " + i, "text", "т");
-            Admin(rig, "notify", "phone", "79200000004", "title", "Групповое", "text", "т", "target", "ROOM");
+            for (int i = 1; i <= 21; i++) rig.Admin("notify", "phone", "79200000004", "title", "Личное " + i, "text", "т");
+            rig.Admin("notify", "phone", "79200000004", "title", "Групповое", "text", "т", "target", "ROOM");
             phone.Do("menu", "Menu: open");
             var screen = phone.Do("tap Оповещения", "Row: Л .* Личное 3 ");
             Assert.DoesNotContain("Мы открылись", screen);
@@ -115,7 +106,7 @@ namespace RenteRo.Tests
             phone.Do("menu", "Menu: open");
             phone.Do("tap Настройки", @"\[2\] Switch: on");
             phone.Do("tap 2", @"\[2\] Switch: off");
-            Assert.Contains("\"Notification_PERSONAL\":false", Admin(rig, "state"));
+            Assert.Contains("\"Notification_PERSONAL\":false", rig.Admin("state"));
             phone.Do("tap Очистить кеш", "Message: Кеш очищен");
             phone.Do("answer ОK", "== Page Settings");
             phone.Send("quit");
@@ -174,7 +165,7 @@ namespace RenteRo.Tests
         {
             using var rig = new Rig();
             var phone = Home(rig, "9200000008");
-            Admin(rig, "data", "key", "Texts", "json", "[" + string.Join(",", Enumerable.Range(1, 20).Select(i =>
+            rig.Admin("data", "key", "Texts", "json", "[" + string.Join(",", Enumerable.Range(1, 20).Select(i =>
                 $"{{\"Id\":{200 + i},\"ParentId\":null,\"IsGroup\":false,\"Name\":\"N\",\"Sequence\":{2 + i},\"Items\":[{{\"Name\":\"title\",\"Value\":\"Заметка {i}.\"}}]}}")) + "]");
             phone.Do("tap Правила офиса", "Label: Приходите за 10 минут до начала.");
             phone.Do("back", "== Page Detail");

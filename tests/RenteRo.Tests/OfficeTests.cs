@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
@@ -9,13 +8,7 @@ namespace RenteRo.Tests
     public class OfficeTests
     {
         // Changes the server's state the way the office would (/admin/...).
-        static void Admin(Rig rig, string what, params string[] pairs)
-        {
-            var form = new Dictionary<string, string>();
-            for (int i = 0; i + 1 < pairs.Length; i += 2) form[pairs[i]] = pairs[i + 1];
-            using var http = new HttpClient();
-            Assert.Contains("\"error\":0", http.PostAsync(rig.Address + "/admin/" + what, new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result);
-        }
+        static void Admin(Rig rig, string what, params string[] pairs) => Assert.Contains("\"error\":0", rig.Admin(what, pairs));
 
         static string Code(Rig rig, string digits) =>
             Regex.Match(rig.Server.Expect(@"SMS \+" + digits + @" code \d+"), @"code (\d+)").Groups[1].Value;

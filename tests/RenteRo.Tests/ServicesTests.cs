@@ -169,14 +169,12 @@ namespace RenteRo.Tests
             var phone = Open(rig, "9310000009", "Массаж");
             var token = Regex.Match(rig.Server.Expect(@"SIGNED IN \+79310000009 token \w+"), @"token (\w+)").Groups[1].Value;
             // 21 bookings of "Массаж шеи" with Иванова, sent as the app sends them (the same user on another phone)
-            using var http = new System.Net.Http.HttpClient();
-            http.DefaultRequestHeaders.Add("x-user-token", token);
             int booked = 0;
             for (var at = System.DateTime.Today.AddDays(1).AddHours(9); booked < 21 && at < System.DateTime.Today.AddDays(14); at = at.AddMinutes(30))
             {
-                var form = new System.Net.Http.FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string> {
-                    ["__letter"] = "Index.ServicesReservation.Menu.AvailableTime_Submit", ["employee_id"] = "1", ["nomenclature_id"] = "11", ["datetime"] = at.ToString("yyyy-MM-dd HH:mm:ss") });
-                if (http.PostAsync(rig.Address + "/MobileAPP/Model", form).Result.Content.ReadAsStringAsync().Result.Contains("\"Error\":0")) booked++;
+                var form = new System.Collections.Generic.Dictionary<string, string> {
+                    ["__letter"] = "Index.ServicesReservation.Menu.AvailableTime_Submit", ["employee_id"] = "1", ["nomenclature_id"] = "11", ["datetime"] = at.ToString("yyyy-MM-dd HH:mm:ss") };
+                if (rig.Post("/MobileAPP/Model", form, token).Contains("\"Error\":0")) booked++;
             }
             var journal = phone.Do("tap 3", "Номер");
             journal = phone.Do("wait Номер", "== end");
