@@ -11,27 +11,7 @@ namespace RenteRo.Views.ServicesReservation.Departaments
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DepartamentsPage : ContentPage
     {
-        public class ItemsViewModel : ViewModels.BaseViewModel
-        {
-            ObservableCollection<DepartamentModel> _Items;
-            public ObservableCollection<DepartamentModel> Items
-            {
-                get { return _Items; }
-                set
-                {
-                    _Items = value;
-                    OnPropertyChanged(nameof(Items));
-                }
-            }
-
-            public ItemsViewModel()
-            {
-                Title = "Департамент";
-                Items = new ObservableCollection<DepartamentModel>();
-            }
-        }
-
-        ItemsViewModel viewModel;
+        Store.DepartamentsPage.ItemsViewModel viewModel;
         readonly string routeField, route;
         readonly Func<DepartamentModel, Page> next;
 
@@ -43,7 +23,7 @@ namespace RenteRo.Views.ServicesReservation.Departaments
             this.routeField = routeField;
             this.route = route;
             this.next = next;
-            viewModel = new ItemsViewModel();
+            viewModel = new Store.DepartamentsPage.ItemsViewModel();
             this.StyleSetter();
             this.ToolButtonHome();
 
