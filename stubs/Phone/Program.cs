@@ -75,8 +75,14 @@ while ((line = Console.ReadLine()) != null)
 }
 return 0;
 
-// Lets what the command set going on the main thread run before the screen is read; a person takes longer than the app's 500 ms tap guard between taps.
-void Settle() { Thread.Sleep(600); main.Invoke(() => 0); }
+// Lets what the command set going on the main thread run before the screen is read; a person takes longer than the app's 500 ms tap guard between taps,
+// and waits (at most 10 s) while the page shows its busy sign.
+void Settle()
+{
+    Thread.Sleep(600);
+    var until = DateTime.Now.AddSeconds(10);
+    while (main.Invoke(TextScreen.Render).Contains("Busy: ...") && DateTime.Now < until) Thread.Sleep(200);
+}
 
 // Android's main thread: runs what is posted to it one by one; `await` and Device.BeginInvokeOnMainThread come back here.
 class MainThread : SynchronizationContext
