@@ -301,7 +301,7 @@ public static partial class Server
     {
         ["Id"] = b["Id"], ["Type"] = type, ["Name"] = ((DateTime)b["Date"]).ToString("dd.MM.yyyy HH:mm"), ["IsDeleted"] = false, ["PaidStatus"] = 0, ["NTAId"] = null,
         ["RelationType"] = type, ["Departament"] = ById("Departaments", (int)svc["Departament"])["Name"], ["Employee"] = Emp(ById("Employees", emp)),
-        ["Nomenclature"] = Svc(svc), ["Rating"] = Rating("Nomenclature", (long)svc["Id"], (JObject)svc["Rating"])
+        ["Nomenclature"] = Svc(svc), ["Rating"] = Emp(ById("Employees", emp))["Rating"]
     };
 
     // ----- free times: the weekly schedule minus the bookings of everybody -----

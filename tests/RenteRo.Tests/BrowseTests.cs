@@ -74,6 +74,8 @@ namespace RenteRo.Tests
             Until(phone, "tap Упорядочить", "Button: По цене");
             var byPrice = Until(phone, "answer По цене", "Посещение 19");
             Assert.True(byPrice.IndexOf("Посещение 00") < byPrice.IndexOf("Посещение 19"));
+            Assert.DoesNotContain("Абонемент на год", byPrice);
+            Until(phone, "scroll", "Абонемент на год"); // the sorted list pages on, though its first page is as long as before
             Until(phone, "tap Поиск", "SearchBar");
             Until(phone, "type SearchBar год", "== end");
             System.Threading.Thread.Sleep(1500); // the search runs a second after the last key
@@ -151,6 +153,7 @@ namespace RenteRo.Tests
             Until(phone, "tap Упорядочить", "Сначала старые");
             var old = Until(phone, "answer Сначала старые", "№" + ids[19]);
             Assert.True(old.IndexOf("№" + ids[0]) < old.IndexOf("№" + ids[1]));
+            Until(phone, "scroll", "№" + ids[20]); // the sorted list pages on, though its first page is as long as before
             Until(phone, "tap №" + ids[0], "ActionSheet: Заказ №" + ids[0]);
             Until(phone, "answer Отменить заказ", "Отменить заказ\\?");
             Until(phone, "answer ОK", "== end");

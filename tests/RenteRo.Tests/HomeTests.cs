@@ -96,6 +96,10 @@ namespace RenteRo.Tests
             phone.Do("tap Фильтр", "== ActionSheet");
             screen = phone.Do("answer Персональные оповещения", "Row: Л .* Личное 21 ");
             Assert.DoesNotContain("Групповое", screen);
+            phone.Do("scroll", "Row: Л .* Личное 1 ");
+            phone.Do("tap Фильтр", "== ActionSheet");
+            Assert.DoesNotContain("Личное 1 ", phone.Do("answer Персональные оповещения", "Row: Л .* Личное 2 "));
+            phone.Do("scroll", "Row: Л .* Личное 1 "); // the same first page again: the next page still loads
         }
 
         [Fact]

@@ -140,7 +140,7 @@ namespace RenteRo.Tests
         }
 
         [Fact]
-        public void JournalFromMenuDeletesBooking()
+        public void JournalFromMenuRatesSpecialistAndDeletesBooking()
         {
             using var rig = new Rig();
             var phone = Open(rig, "9310000006", "Массаж");
@@ -151,8 +151,10 @@ namespace RenteRo.Tests
             Menu(phone);
             phone.Do("tap Мои записи", "Tab: Групповые");
             phone.Do("wait Номер", "menu_context.png");
+            phone.Do("tap emp1.png", "Оставьте оценку");
+            phone.Do("tap smile5.png", @"Ваша оценка принята![\s\S]*== end"); // the specialist's card: the vote is the specialist's
             Assert.DoesNotContain("Номер", phone.Do("tap Групповые", "Tab: Групповые \\*"));
-            var row = phone.Do("tap Персональные", "menu_context.png");
+            var row = phone.Do("tap Персональные", @"Ваша оценка:\r?\n\s*Label: 5");
             phone.Do("tap " + Regex.Match(row, @"\[(\d+)\] Tap: \r?\n\s*Image: menu_context.png").Groups[1].Value, "Удалить");
             phone.Do("answer Удалить", "Удалить запись\\?");
             phone.Do("tap ДА", "Удаление выполнено!");

@@ -53,6 +53,7 @@ namespace RenteRo.Views.Notification
 						_Filter = _filterItems()[x];
 						DEVICE.ToastLong($"Применен фильтр {x}");
 						viewModel.Items = new ObservableCollection<NotificationModel>();
+						lastElem = null;
 						_update();
 					}), _filterItems().Keys.Select(x => x).ToArray());
 				})

@@ -75,6 +75,8 @@ namespace RenteRo.Views.Common.Controls
             {
                 STACK.Children.Remove(item);
             }
+
+            scrollingSpace = 0;
         }
 
         private double scrollingSpace = 0;

@@ -146,6 +146,7 @@ namespace RenteRo.Views.NTA.History
         {
             foreach (var item in STACK.Children.Cast<HistoryItemView>().ToList())
                 STACK.Children.Remove(item);
+            scrollingSpace = 0;
         }
 
         protected override bool OnBackButtonPressed()
