@@ -297,12 +297,16 @@ public static partial class Server
         ["Id"] = s["Id"], ["Name"] = s["Name"], ["IMG"] = s["IMG"], ["Type"] = s["Type"], ["Price"] = s["Price"], ["PriceString"] = Money((decimal)s["Price"]),
         ["SessionTime"] = s["SessionTime"], ["DescriptionFull"] = s["DescriptionFull"], ["Rating"] = Rating("Nomenclature", (long)s["Id"], (JObject)s["Rating"])
     };
-    static JObject Journal(JObject b, string type, JObject svc, int emp) => new()
+    static JObject Journal(JObject b, string type, JObject svc, int emp)
     {
-        ["Id"] = b["Id"], ["Type"] = type, ["Name"] = ((DateTime)b["Date"]).ToString("dd.MM.yyyy HH:mm"), ["IsDeleted"] = false, ["PaidStatus"] = 0, ["NTAId"] = null,
-        ["RelationType"] = type, ["Departament"] = ById("Departaments", (int)svc["Departament"])["Name"], ["Employee"] = Emp(ById("Employees", emp)),
-        ["Nomenclature"] = Svc(svc), ["Rating"] = Emp(ById("Employees", emp))["Rating"]
-    };
+        var employee = Emp(ById("Employees", emp)); // the row's photo card and its rating are the specialist's
+        return new()
+        {
+            ["Id"] = b["Id"], ["Type"] = type, ["Name"] = ((DateTime)b["Date"]).ToString("dd.MM.yyyy HH:mm"), ["IsDeleted"] = false, ["PaidStatus"] = 0, ["NTAId"] = null,
+            ["RelationType"] = type, ["Departament"] = ById("Departaments", (int)svc["Departament"])["Name"], ["Employee"] = employee,
+            ["Nomenclature"] = Svc(svc), ["Rating"] = employee["Rating"]
+        };
+    }
 
     // ----- free times: the weekly schedule minus the bookings of everybody -----
     static List<(DateTime Begin, DateTime End)> FreeTimes(int emp, int svc, DateTime day)

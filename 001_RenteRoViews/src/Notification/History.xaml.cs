@@ -52,9 +52,7 @@ namespace RenteRo.Views.Notification
 							return;
 						_Filter = _filterItems()[x];
 						DEVICE.ToastLong($"Применен фильтр {x}");
-						viewModel.Items = new ObservableCollection<NotificationModel>();
-						lastElem = null;
-						_update();
+						viewModel.RefreshAction();
 					}), _filterItems().Keys.Select(x => x).ToArray());
 				})
 			};
