@@ -52,7 +52,7 @@ namespace RenteRo.Droid
             }
         }
 
-        public string UUID() => Build.GetSerial();
+        public string UUID() => Android.Provider.Settings.Secure.GetString(Android.App.Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
 
         public string AppFolderPath()
             => System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);

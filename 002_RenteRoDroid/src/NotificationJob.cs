@@ -37,7 +37,7 @@ namespace RenteRo.Droid
 
         public override bool OnStartJob(JobParameters jobParams)
         {
-            Task.Run(() => { new NotificationHandler(); JobFinished(jobParams, true); });
+            Task.Run(() => { new NotificationHandler(); JobFinished(jobParams, false); });
             return true;
         }
 

@@ -177,6 +177,7 @@ namespace Android.Content
 {
     using Android.App;
 
+    public class ContentResolver : Java.Lang.Object { }
     public abstract class Context : Java.Lang.Object
     {
         public const string AlarmService = "alarm", VibratorService = "vibrator";
@@ -196,6 +197,7 @@ namespace Android.Content
         };
 
         public Android.Content.Res.Resources Resources { get; } = new Android.Content.Res.Resources();
+        public ContentResolver ContentResolver { get; } = new ContentResolver();
 
         public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) { lock (Receivers) Receivers.Add((receiver, filter)); return null; }
     }
@@ -312,6 +314,17 @@ namespace Android.Provider
     public static class Settings
     {
         public static class System { public static Android.Net.Uri DefaultNotificationUri => Android.Net.Uri.Parse("content://settings/system/notification_sound"); }
+        public static class Secure
+        {
+            public const string AndroidId = "android_id";
+            // The device's id for this app: made on first use and kept in the app's folder.
+            public static string GetString(Android.Content.ContentResolver resolver, string name)
+            {
+                var file = global::System.IO.Path.Combine(global::System.Environment.GetFolderPath(global::System.Environment.SpecialFolder.Personal), name);
+                if (!global::System.IO.File.Exists(file)) global::System.IO.File.WriteAllText(file, global::System.Guid.NewGuid().ToString("N").Substring(0, 16));
+                return global::System.IO.File.ReadAllText(file);
+            }
+        }
     }
 }
 

@@ -233,15 +233,15 @@ public static partial class Server
                     var phone = (Arg("phone") ?? "").Trim();
                     if (Digits(phone).Length != 11) return Err("Неверный номер телефона");
                     SendCode(phone);
-                    return Ok(Str("wait " + phone));
+                    return Ok("wait " + phone);
                 }
             case "AuthTwo":
                 if (!CheckCode(Arg("phone"), Arg("code"))) return Err("Неверный код");
-                return Ok(Str(SignIn(UserByPhone(Arg("phone"), true))));
+                return Ok(SignIn(UserByPhone(Arg("phone"), true)));
             case "FCMUpdateDeviceToken":
                 if (Tokens.TryGetValue(token, out var fu) && !fu.PushTokens.Contains(Arg("Token") ?? "")) fu.PushTokens.Add(Arg("Token") ?? "");
                 Console.WriteLine($"FCM {fu?.Phone} token {Arg("Token")}");
-                return fu == null ? Err("Пользователь не найден") : Ok("true");
+                return fu == null ? Err("Пользователь не найден") : Ok(true);
         }
         // ----- everything else needs the user -----
         if (token == "" || token.StartsWith("wait"))

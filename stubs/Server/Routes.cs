@@ -25,7 +25,7 @@ public static partial class Server
         ["HomePage.Detail.QuestionnairePage.Submit"] = () =>
         {
             var a = JToken.Parse(P(1) ?? "[]");
-            if (!a.Any()) return Ok(Str("Нет ответов"));
+            if (!a.Any()) return Ok("Нет ответов");
             U.Answers = a; Console.WriteLine($"ANSWERS {U.Phone} {a.ToString(Formatting.None)}");
             return Ok("");
         },
@@ -52,7 +52,7 @@ public static partial class Server
         ["SubmissionForm.Instance"] = () => Ok(RR(Clone("SubmissionForm"))),
         ["SubmissionForm.Comment"] = () =>
         {
-            if (string.IsNullOrWhiteSpace(P(2))) return Ok(Str("Отсутствует текст сообщения!"));
+            if (string.IsNullOrWhiteSpace(P(2))) return Ok("Отсутствует текст сообщения!");
             U.Comments.Add(new JObject { ["Type"] = P(1), ["Text"] = P(2), ["Date"] = Dt(DateTime.Now) });
             Console.WriteLine($"COMMENT {U.Phone} [{P(1)}] {P(2)}");
             return Ok("");
@@ -163,7 +163,6 @@ public static partial class Server
         ["VisitReservation.VisitReservationSelectionPage.GetItems"] = () =>
         {
             var day = Date(Arg("date")).Date; int dep = Int(Arg("departament_id"));
-            if (dep == 0) dep = (int)Departaments("visit")[0]["Id"];
             var rows = D["VisitSlots"]["Times"].Select(t => day + TimeSpan.Parse((string)t)).Select(at =>
             {
                 int cap = (int)D["VisitSlots"]["Capacity"], free = cap - VisitCount(dep, at);

@@ -42,7 +42,7 @@ namespace RenteRo.Views.Common
             }
             return;
         }
-        public static void ErrorAction(string message) { ErrorAction(message, Application.Current.MainPage); }
+        public static void ErrorAction(string message) { ErrorAction(message, null); }
 
         public static void Confirm(string message, Action<bool> callBack)
         {
@@ -62,7 +62,7 @@ namespace RenteRo.Views.Common
             Device.BeginInvokeOnMainThread(async () =>
             {
                 if (Device.RuntimePlatform == "iOS" && cancel == null) cancel = "Cancel";
-                var action = await Application.Current.MainPage.DisplayActionSheet(title, cancel, destruction, buttons);
+                var action = await page.DisplayActionSheet(title, cancel, destruction, buttons);
                 if (string.IsNullOrWhiteSpace(action) || action == "Cancel") return;
                 callback.Invoke(action);
             });
@@ -110,7 +110,7 @@ namespace RenteRo.Views.Common
                     if (task != null) await task;
                     return url;
                 }
-                catch (Exception) { }
+                catch (Exception) { return url; }
             }
             //связка телефон
             url = url.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).LastOrDefault();

@@ -92,7 +92,7 @@ namespace RenteRo.Views.Home
             }
 
             int Interval = 24;
-            int.TryParse(Properties.ContainsKey("Interval") ? Properties["Interval"] : $"{Interval}", out Interval); // часов интервал
+            if (!int.TryParse(Properties.ContainsKey("Interval") ? Properties["Interval"] : $"{Interval}", out Interval)) Interval = 24; // часов интервал
             DATABASE.AdvancedParameters Item = await DATABASE
                 .AdvancedParameters.Context.Repository.GetItemAsync(office, "AppVersionUpdateInfo");
             if (Item != null)

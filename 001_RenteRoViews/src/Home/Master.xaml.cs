@@ -108,10 +108,8 @@ namespace RenteRo.Views.Home
                             this.ToolButtonStoreCard();
                             if (Detail.Ref != null)
                             {
-                                Detail.Ref.Appearing += (sen, ev) =>
-                                {
-                                    this.ToolButtonStoreCard();
-                                };
+                                Detail.Ref.Appearing -= DetailAppearing;
+                                Detail.Ref.Appearing += DetailAppearing;
                             }
                         });
                     }
@@ -236,8 +234,8 @@ namespace RenteRo.Views.Home
                         {
                             if (Common.Methods.TapTimeout()) { return; }
                             await image.RotateTo(360, 300);
-                            image.Rotation = 1;
-                            await i.SelectAction(stack, null);
+                            image.Rotation = 0;
+                            if (i.SelectAction != null) await i.SelectAction(stack, null);
 
                             var sls = body.Children.Where(x => x is StackLayout).ToList();
 
@@ -272,6 +270,11 @@ namespace RenteRo.Views.Home
         private Task Go_ServicesReservation(object sender, EventArgs e)
         {
             return Navigation.PushAsync(new RenteRo.Views.ServicesReservation.Departaments.DepartamentsPage());
+        }
+
+        private void DetailAppearing(object sender, EventArgs e)
+        {
+            this.ToolButtonStoreCard();
         }
 
         private Task Go_Settings(object sender, EventArgs e)

@@ -349,7 +349,7 @@ namespace RenteRo.Views.ROOM
                         instance.DescriptionFull.Add(new TextItem() { Name = "PRICE", Value = item.Nomenclature.Price.F(2) });
 
                     }
-                    foreach (var x in item.Nomenclature.DescriptionFull)
+                    foreach (var x in item.Nomenclature.DescriptionFull ?? new ObservableCollection<TextItem>())
                     {
                         instance.DescriptionFull.Add(x);
                     }
@@ -401,6 +401,7 @@ namespace RenteRo.Views.ROOM
                         }
                     }, false);
                     IsBusy = false;
+                    Device.BeginInvokeOnMainThread(() => image.IsEnabled = true);
                     if (result != null)
                     {
                         Methods.ErrorAction(result, CurrentPage);
@@ -430,6 +431,7 @@ namespace RenteRo.Views.ROOM
                     if (result != null)
                     {
                         Methods.ErrorAction(result, CurrentPage);
+                        Device.BeginInvokeOnMainThread(() => image.IsEnabled = true);
                     }
                 }),
                 NumberOfTapsRequired = 1,

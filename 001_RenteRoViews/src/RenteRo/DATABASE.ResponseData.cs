@@ -63,7 +63,7 @@ namespace RenteRo
                         var Cache = database.Table<ResponseData>().FirstOrDefaultAsync(x => x.Key == Item.Key).Result;
                         if (Cache == null)
                         {
-                            return database.InsertAsync(Item); 
+                            return Task.FromResult(database.InsertAsync(Item).Result);
                         }
                         return database.UpdateAsync(Item);
                     }

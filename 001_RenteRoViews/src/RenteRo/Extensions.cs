@@ -1660,21 +1660,15 @@ namespace RenteRo
         }
 
         // Animations
-        public static Task AnimationRotate(this View i)
+        public static async Task AnimationRotate(this View i)
         {
-            return Task.Factory.StartNew(async () =>
-            {
-                await i.RotateYTo(360, 500);
-                await i.RotateYTo(0, 1500, Easing.BounceOut);
-            });
+            await i.RotateYTo(360, 500);
+            await i.RotateYTo(0, 1500, Easing.BounceOut);
         }
-        public static Task AnimationScale(this View i)
+        public static async Task AnimationScale(this View i)
         {
-            return Task.Factory.StartNew(async () =>
-            {
-                await i.ScaleTo(0.95, easing: Easing.BounceOut);
-                await i.ScaleTo(1, easing: Easing.BounceOut);
-            });
+            await i.ScaleTo(0.95, easing: Easing.BounceOut);
+            await i.ScaleTo(1, easing: Easing.BounceOut);
         }
         public static async Task AnimationHide(this View view)
         {

@@ -74,19 +74,19 @@ namespace RenteRo
 
             if (httpClient == null)
             {
-                httpClient = new HttpClient();
+                var client = new HttpClient();
 
                 var info = CrossDeviceInfo.Current;
-                httpClient.DefaultRequestHeaders.Add("x-api-version", API.Current.Version);
-                httpClient.DefaultRequestHeaders.Add("x-compatibility-level", $"{API.AppLevel}");
-                httpClient.DefaultRequestHeaders.Add("x-api-key", API.Current.ApiKey);
-                httpClient.DefaultRequestHeaders.Add("x-device-uuid", await DEVICE.UUID());
-                httpClient.DefaultRequestHeaders.Add("x-app-build", info.AppBuild);
-                httpClient.DefaultRequestHeaders.Add("x-app-version", info.AppVersion);
-                httpClient.DefaultRequestHeaders.Add("x-device-platform", $"{info.Platform}");
-                httpClient.DefaultRequestHeaders.Add("ContentType", "application/x-www-form-urlencoded;");
-                httpClient.Timeout = TimeSpan.FromSeconds(15);
-
+                client.DefaultRequestHeaders.Add("x-api-version", API.Current.Version);
+                client.DefaultRequestHeaders.Add("x-compatibility-level", $"{API.AppLevel}");
+                client.DefaultRequestHeaders.Add("x-api-key", API.Current.ApiKey);
+                client.DefaultRequestHeaders.Add("x-device-uuid", await DEVICE.UUID());
+                client.DefaultRequestHeaders.Add("x-app-build", info.AppBuild);
+                client.DefaultRequestHeaders.Add("x-app-version", info.AppVersion);
+                client.DefaultRequestHeaders.Add("x-device-platform", $"{info.Platform}");
+                client.DefaultRequestHeaders.Add("ContentType", "application/x-www-form-urlencoded;");
+                client.Timeout = TimeSpan.FromSeconds(15);
+                httpClient = client;
             }
 
             HttpRequestMessage requestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
@@ -237,7 +237,7 @@ namespace RenteRo
 
                 try
                 {
-                    dataValueNew = JsonConvert.DeserializeObject<T>(ajaxResponse.data.ToString());
+                    dataValueNew = JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(ajaxResponse.data));
                 }
                 catch (Exception er)
                 {

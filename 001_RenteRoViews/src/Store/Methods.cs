@@ -172,6 +172,11 @@ namespace RenteRo.Views.Store
                                 DEVICE.ToastLong(x.Description, page);
                                 await router_page.CloseAsync();
                             }
+                            else
+                            {
+                                await page.DisplayAlert("Уведомление", x.Description, "ОK");
+                                await router_page.CloseAsync();
+                            }
                         });
 
 

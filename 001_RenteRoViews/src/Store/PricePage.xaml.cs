@@ -192,6 +192,7 @@ namespace RenteRo.Views.Store
     {
       SCROLL.Scrolled -= Scrolled;
       STACK.Children.Clear ();
+      scrollingSpace = 0;
       Update ();
       refreshView.IsRefreshing = false;
     }
@@ -200,6 +201,7 @@ namespace RenteRo.Views.Store
     {
       SCROLL.Scrolled -= Scrolled;
       STACK.Children.Clear ();
+      scrollingSpace = 0;
       ( this as ISorted ).SortedIndex = -1;
       Update ();
     }

@@ -19,6 +19,7 @@ namespace RenteRo.Views.TextContent
             SCROLL.Scrolled -= Scrolled;
             scrollingSpace = 0;
             STACK.Children.Clear();
+            imgArr.Clear();
             Update();
         }
         List<string> imgArr = new List<string>();// массив картинок в разделе текста

@@ -12,6 +12,7 @@ using RenteRo.Views.VisitReservation.Controls;
 using RenteRo.Views.VisitReservation.Models;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -84,10 +85,10 @@ namespace RenteRo.Views.VisitReservation
                 STACK.Children.Add(view);
             }
 
-            // Id 0 is the department used for the first slot load; both picker handlers capture
-            // this same variable, so after the department picker changes it, the date handler also
-            // uses the new department.
-            DepartamentModel departament = new DepartamentModel { Id = 0 };
+            // The picker's first department (Id 0 when there is none) is used for the first slot
+            // load; both picker handlers capture this same variable, so after the department picker
+            // changes it, the date handler also uses the new department.
+            DepartamentModel departament = model.Departaments.FirstOrDefault() ?? new DepartamentModel { Id = 0 };
             SelectionItemsView selectionItemsView = new SelectionItemsView();
 
             STACK.Children.Add(new Label().PropertySet(model.DatePickerLabelProperties));
@@ -124,8 +125,8 @@ namespace RenteRo.Views.VisitReservation
                 };
             });
 
-            // Loads slots for the picker's initial date and department Id 0 after the layout has
-            // been queued for display.
+            // Loads slots for the picker's initial date and department after the layout has been
+            // queued for display.
             selectionItemsView.Update(datePicker.Date, departament, this, Cache);
         }
     }

@@ -106,6 +106,7 @@ namespace RenteRo.Views.Common.Controls
             }
 
 
+            Collaps = defaultState;
             this.CollapsStateSet(CollapsStateGet());
             this.BindingContext = bindingContext;
             Load();

@@ -41,9 +41,9 @@ namespace RenteRo.Views.Common.Controls
                 Instance.Action_OK.Invoke(this);
             else
             {
+                await this.CloseAsync();
                 if (!string.IsNullOrEmpty(Instance.Action_OK_Redirect))
                 {
-                    await this.CloseAsync();
                     await Methods.RedirectURL(Instance.Action_OK_Redirect);
                 }
             }

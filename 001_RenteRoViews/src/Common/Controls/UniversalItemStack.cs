@@ -149,7 +149,7 @@ namespace RenteRo.Views.Common.Controls
                     case nameof(Types.Xaml):
                         {
                             var model = JsonNewtonTools.ConvertToArray<List<string>>(item.Model.Obj);
-                            foreach (var mod in model)
+                            foreach (var mod in model ?? new List<string>())
                             {
                                 try
                                 {
@@ -167,7 +167,7 @@ namespace RenteRo.Views.Common.Controls
                     case nameof(Types.XamlX):
                         {
                             var model = JsonNewtonTools.ConvertToArray<List<Item.ArrModel.XamlX>>(item.Model.Obj);
-                            foreach (var mod in model)
+                            foreach (var mod in model ?? new List<Item.ArrModel.XamlX>())
                             {
                                 try
                                 {

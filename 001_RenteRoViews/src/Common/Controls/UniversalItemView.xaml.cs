@@ -89,7 +89,7 @@ namespace RenteRo.Views.Common.Controls
                     HeadIcon = "right_black.png"
                 };
                 accordion.AccordionContent.Children.Add(tableView);
-                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => stack_parameters.Children.Add(accordion));
+                stack_parameters.Children.Add(accordion);
             }
             foreach (var l in model.AccordionLinks ?? new Dictionary<string, List<Link>>())
             {

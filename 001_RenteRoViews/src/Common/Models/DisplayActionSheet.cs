@@ -34,7 +34,7 @@ namespace RenteRo.Views.Common.Models
 
             Methods.DisplayActionSheet(page, Title, Cancel, Destruction, async f =>
             {
-                if (Redirect.ContainsKey(f))
+                if (Redirect?.ContainsKey(f) == true)
                 {
                     await Methods.RedirectURL(Redirect[f]);
                 }

@@ -464,7 +464,7 @@ namespace RenteRo.Views.Common.Models
                 return Application.Current.MainPage.Navigation.PushAsync(new OfficeSelection.Region());
             }
 
-            return Task.Run(() =>
+            return Device.InvokeOnMainThreadAsync(() =>
             {
                 Application.Current.MainPage = new NavigationPage(new OfficeSelection.Region());
             });

@@ -49,7 +49,7 @@ namespace RenteRo.Views.Common.Models
             }
         }
 
-        public Task ResultAsync(Page page)
+        public async Task ResultAsync(Page page)
         {
             page ??= Application.Current.MainPage;
             DisplayActionSheet?.Show(page);
@@ -61,15 +61,17 @@ namespace RenteRo.Views.Common.Models
                 }
                 else if (this.Alert != null)
                 {
-                    return this.Alert.Show(page);
+                    await this.Alert.Show(page);
+                }
+                else
+                {
+                    await page.DisplayAlert(Description, string.Empty, "OK");
                 }
             }
             if (!string.IsNullOrWhiteSpace(Redirect))
             {
-                return Methods.RedirectURL(Redirect);
+                await Methods.RedirectURL(Redirect);
             }
-
-            return Task.Run(() => { });  //Важно вернуть Task.Run
         }
     }
 }

@@ -53,9 +53,8 @@ namespace RenteRo.Views.Home.Controls
                 // A non-null result means the user has hidden this notice before.
                 var advancedId = await AdvancedParameters.Context.Repository.GetItemAsync(i, "IsRead");
 
-                // A card is built when no hide record exists, or when the title is blank; in the
-                // blank-title case the record does not matter.
-                if (advancedId == null || string.IsNullOrWhiteSpace(i.Title) )
+                // A card is built when no hide record exists.
+                if (advancedId == null)
                 {
                     var frame = new Frame()
                     {

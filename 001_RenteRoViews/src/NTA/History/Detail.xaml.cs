@@ -54,7 +54,7 @@ namespace RenteRo.Views.NTA.History
                 id = this.NTA.Id
             };
 
-            exception = await HTTP.REQUEST<DetailModel>("Model", request, _render, true);
+            exception = await HTTP.REQUEST<DetailModel>("Model", request, _render, true, false, true);
 
             Device.BeginInvokeOnMainThread(() =>
             {
@@ -146,6 +146,8 @@ namespace RenteRo.Views.NTA.History
                     state
                 };
 
+                button.IsEnabled = false;
+
                 var exception = await HTTP.REQUEST<string>("Model", request, (x, y, z) =>
                 {
                     if (x == "success")
@@ -173,9 +175,8 @@ namespace RenteRo.Views.NTA.History
                 if (exception != null)
                 {
                     Methods.ErrorAction(exception, this);
+                    button.IsEnabled = true;
                 }
-
-                button.IsEnabled = false;
             };
 
             return button;

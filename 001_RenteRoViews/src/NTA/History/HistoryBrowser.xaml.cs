@@ -144,7 +144,7 @@ namespace RenteRo.Views.NTA.History
 
         public void Clean()
         {
-            foreach (var item in STACK.Children.Cast<HistoryItemView>().ToList())
+            foreach (var item in STACK.Children.OfType<HistoryItemView>().ToList())
                 STACK.Children.Remove(item);
             scrollingSpace = 0;
         }

@@ -37,7 +37,7 @@ namespace RenteRo.Views.Notification.Models
 
         public async Task<string> RedirectURL() => await Methods.RedirectURL(GetUrlRedirect);
 
-        private string GetUrlRedirect => Items.FirstOrDefault(x => x.Name == nameof(TextItemNames.UrlRedirect))?.Value;
+        private string GetUrlRedirect => Items?.FirstOrDefault(x => x.Name == nameof(TextItemNames.UrlRedirect))?.Value;
         public int Importance { get; set; }
 
         public List<TextItem> Items { get; set; }

@@ -171,6 +171,7 @@ namespace RenteRo.Views.OfficeSelection.Registration
 
         private void _render(PageModel pageModel, bool cache, string key)
         {
+            this.PageModel = pageModel;
             Device.BeginInvokeOnMainThread(() =>
             {
                 this.Title = pageModel.Title;

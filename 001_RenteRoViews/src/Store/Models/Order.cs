@@ -63,6 +63,7 @@ namespace RenteRo.Views.Store.Models {
                 {
                     _Count = value;
                     OnPropertyChanged();
+                    OnPropertyChanged(nameof(SubmitIsVisible));
                 }
             }
             decimal _Amount { get; set; }

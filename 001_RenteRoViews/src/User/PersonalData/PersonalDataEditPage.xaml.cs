@@ -106,6 +106,8 @@ namespace RenteRo.Views.User.PersonalData
                      {
                          Device.BeginInvokeOnMainThread(async () =>
                          {
+                             button.IsVisible = true;
+                             this.activityIndicator_btn.IsVisible = false;
                              if (!string.IsNullOrWhiteSpace(model.Description))
                              {
                                  await DisplayAlert("Уведомление", model.Description, "ОK");
@@ -143,6 +145,8 @@ namespace RenteRo.Views.User.PersonalData
                     Device.BeginInvokeOnMainThread(async () =>
                     {
                         this.IsBusy = false;
+                        button.IsVisible = true;
+                        this.activityIndicator_btn.IsVisible = false;
                         await DisplayAlert("Уведомление", error, "ОK");
                     });
                 }

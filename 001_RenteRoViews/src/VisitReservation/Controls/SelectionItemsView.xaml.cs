@@ -125,9 +125,10 @@ namespace RenteRo.Views.VisitReservation.Controls
                     };
                     // The booking request is sent with the cache flag false. Its callback closes
                     // the popup, shows the result and returns to the previous screen only on error
-                    // code 0. A non-blank error string instead just clears the popup's busy state
-                    // and closes it.
-                    if (!string.IsNullOrWhiteSpace(await HTTP.REQUEST<ResultResponse>("Model", get, async (ResultResponse model, bool cache, string key) =>
+                    // code 0. A non-blank error string instead clears the popup's busy state, closes
+                    // it and shows the error.
+                    string error;
+                    if (!string.IsNullOrWhiteSpace(error = await HTTP.REQUEST<ResultResponse>("Model", get, async (ResultResponse model, bool cache, string key) =>
                     {
                         ParentPage.IsBusy = false;
                         popupPage.IsBusy = false;
@@ -142,6 +143,7 @@ namespace RenteRo.Views.VisitReservation.Controls
                     {
                         popupPage.IsBusy = false;
                         await popupPage.CloseAsync();
+                        error.ErrorAction(ParentPage);
                     }
                 }
             });

@@ -115,7 +115,7 @@ namespace RenteRo.Views.OfficeSelection.Registration.Contols
 
                                     _OpenUpdate();
                                 }, false);
-                                if (error != null) Methods.ErrorAction(error, _HomePage);
+                                if (error != null) { Methods.ErrorAction(error, _HomePage); _OpenUpdate(); }
                                 Device.BeginInvokeOnMainThread(() =>
                                 {
                                     activityIndicator.IsVisible = false;

@@ -26,7 +26,9 @@ namespace RenteRo.Views.ServicesReservation.Popup.Controls {
         
         public async void Update() {
             am<string, int, string> data = new am<string, int, string>("InfoPage.Controls.Link", this.Instance.Id, this.Instance.Type);
-            await HTTP.REQUEST<System.Collections.Generic.List<RenteRo.Views.Common.Models.Link>>("Model", data, this._render, true);
+            string error = await HTTP.REQUEST<System.Collections.Generic.List<RenteRo.Views.Common.Models.Link>>("Model", data, this._render, true);
+            if (error != null)
+                Device.BeginInvokeOnMainThread(() => { this.activityIndicator.IsVisible = false; RenteRo.Views.Common.Methods.ErrorAction(error, this.ParentPage); });
         }
         
         private void _render(System.Collections.Generic.List<RenteRo.Views.Common.Models.Link> links, bool cache, string key) {
