@@ -18,6 +18,8 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
+        // True while an animation runs (the ticker sends frames).
+        public static volatile bool Animating;
         // Call on the main thread: its SynchronizationContext becomes the one Device.BeginInvokeOnMainThread posts to.
         public static void Init(global::Android.Content.Context activity, global::Android.OS.Bundle bundle)
         {
@@ -102,8 +104,8 @@ namespace Xamarin.Forms
                 readonly PlatformServices services;
                 Timer timer;
                 public PhoneTicker(PlatformServices services) { this.services = services; }
-                protected override void EnableTimer() => timer = new Timer(_ => services.BeginInvokeOnMainThread(() => SendSignals()), null, 16, 16);
-                protected override void DisableTimer() { timer?.Dispose(); timer = null; }
+                protected override void EnableTimer() { Animating = true; timer = new Timer(_ => services.BeginInvokeOnMainThread(() => SendSignals()), null, 16, 16); }
+                protected override void DisableTimer() { timer?.Dispose(); timer = null; Animating = false; }
             }
         }
 

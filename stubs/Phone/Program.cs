@@ -76,11 +76,12 @@ while ((line = Console.ReadLine()) != null)
 return 0;
 
 // Lets what the command set going on the main thread run before the screen is read; a person takes longer than the app's 500 ms tap guard between taps,
-// and waits (at most 10 s) while the page shows its busy sign.
+// and waits (at most 10 s) while the screen animates, then for what the animation held back, and while the page shows its busy sign.
 void Settle()
 {
     Thread.Sleep(600);
     var until = DateTime.Now.AddSeconds(10);
+    while (Xamarin.Forms.Forms.Animating && DateTime.Now < until) { Thread.Sleep(100); if (!Xamarin.Forms.Forms.Animating) Thread.Sleep(600); }
     while (main.Invoke(TextScreen.Render).Contains("Busy: ...") && DateTime.Now < until) Thread.Sleep(200);
 }
 

@@ -283,8 +283,8 @@ public static partial class Server
             case "data": // key, json: merged into what the office serves (objects by field, lists appended)
                 ((JContainer)D[Arg("key")]).Merge(JToken.Parse(Arg("json") ?? "{}"));
                 return Ok(null);
-            case "fail": // error, message, data, path (office path or Model route; none = any): the next such request gets this answer
-                Fails.Add((Arg("path") ?? "", Env(Int(Arg("error")), Arg("message"), Arg("data"))));
+            case "fail": // error, message, data (an object as JSON, else text), path (office path or Model route; none = any): the next such request gets this answer
+                Fails.Add((Arg("path") ?? "", Env(Int(Arg("error")), Arg("message"), Arg("data")?.StartsWith("{") == true ? JToken.Parse(Arg("data")) : Arg("data"))));
                 return Ok(null);
             case "revoke": // phone: the user's tokens stop being valid (the office signed the user out)
                 {

@@ -103,7 +103,9 @@ namespace RenteRo.Tests
         public void FullRoomAndDeclinedDateStoreNothing()
         {
             using var rig = new Rig();
-            Data(rig, "Rooms", new[] { new { Id = 37, Departament = 4, WeekDay = 2, TimeBegin = "08:00:00", TimeEnd = "09:00:00", RoomName = "Зал 3", Service = 20, Employee = 3, Limit = 0, Description = "Закрытая группа" } });
+            Data(rig, "Rooms", new[] { new { Id = 37, Departament = 4, WeekDay = 2, TimeBegin = "08:00:00", TimeEnd = "09:00:00", RoomName = "Зал 3", Service = 20, Employee = 3, Limit = 0, Description = "Закрытая группа" },
+                new { Id = 38, Departament = 4, WeekDay = 4, TimeBegin = "18:00:00", TimeEnd = "19:00:00", RoomName = "Зал 3", Service = 23, Employee = 2, Limit = 5, Description = "Стретчинг" } });
+            Data(rig, "Services", new[] { new { Id = 23, Departament = 4, Name = "Стретчинг", IMG = "svc23.png", Type = "servicestack", Price = 400, SessionTime = 60, Employees = new[] { 2 } } }); // no description list
             var phone = Start(rig, "9650000104");
             Menu(phone, "Расписание", "Row: Групповые занятия");
             Until(phone, "tap Групповые занятия", "Tab: Пн");
@@ -115,6 +117,8 @@ namespace RenteRo.Tests
             Until(phone, "tap add.png", "Ближайшая дата");
             Until(phone, "answer НЕТ", "== end");
             Assert.DoesNotContain("Вы записаны", Until(phone, "refresh", "Свободно мест: 3 из 3"));
+            Until(phone, "tap Чт", "Стретчинг");
+            Until(phone, "tap emp2.png", "== Page InfoPage: Петров Олег");
         }
 
         [Fact]
@@ -136,6 +140,24 @@ namespace RenteRo.Tests
             Until(phone, "tap ДА", "== end");
             System.Threading.Thread.Sleep(1500); // the page reloads after the card fades out
             Assert.DoesNotContain("Зал 2", Until(phone, "show", "== end"));
+            // Only the date changed: the slots and the booking are those of the hall the picker shows.
+            Until(phone, "tap Выбрать время", "Picker: Зал 1");
+            Until(phone, $"pick 1 {day:dd.MM.yyyy}", $"DatePicker: {day:dd.MM.yyyy}");
+            const string add = "VisitReservation.VisitReservationSelectionPage.AddReservation";
+            foreach (var (fail, shown, answer) in new[] {
+                (new[] { "error", "1", "message", "Нет связи" }, "Message: Нет связи", "ОK"),
+                (new[] { "data", "{\"Error\":1,\"Description\":\"Мест больше нет\"}" }, "Alert: Мест больше нет", "OK"),
+                (new[] { "data", "{\"Error\":1,\"DisplayActionSheet\":{\"Title\":\"Выбор\",\"Cancel\":\"Закрыть\"}}" }, "ActionSheet: Выбор", "Закрыть") })
+            {
+                rig.Admin("fail", fail.Append("path").Append(add).ToArray());
+                Until(phone, "tap 12:00", "Выполнить запись?");
+                Until(phone, "tap ДА", shown);
+                Until(phone, "answer " + answer, "== Page VisitReservationSelectedPage");
+            }
+            Until(phone, "tap 12:00", "Выполнить запись?");
+            Until(phone, "tap ДА", "== Page VisitReservationPage");
+            Until(phone, "wait close.png", "Label: Зал 1");
+            Assert.DoesNotContain("!! exception", phone.Output);
         }
 
         [Fact]

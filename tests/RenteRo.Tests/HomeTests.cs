@@ -19,6 +19,7 @@ namespace RenteRo.Tests
         public void MenuOpensEveryKindRedirectsAndDialsOffice()
         {
             using var rig = new Rig();
+            rig.Admin("data", "key", "Menu", "json", "{\"Items\":[{\"Name\":\"Unknown\",\"DisplayText\":\"Новый раздел\"}]}");
             var phone = Home(rig, "9200000001");
             phone.Do("menu", "Tap: Настройки");
             foreach (var (item, page) in new[] {
@@ -32,6 +33,9 @@ namespace RenteRo.Tests
                 phone.Do("back", "Menu: open");
             }
             phone.Do("tap phoneDialer.png", @">> Dial: tel:\+79990000007");
+            phone.Do("tap Новый раздел", "== end"); // a kind this app does not know: the tap does nothing
+            Thread.Sleep(1500);
+            Assert.DoesNotContain("!! exception", phone.Output);
         }
 
         [Fact]
@@ -138,7 +142,8 @@ namespace RenteRo.Tests
             phone.Do("menu", "Menu: open");
             phone.Do("tap Настройки", "== Page Settings");
             phone.Do("tap Удалить аккаунт", "Сбросить регистрацию");
-            phone.Do("answer ДА", "== Page LocationPage");
+            phone.Do("answer ДА", "Message: Регистрация сброшена");
+            phone.Do("answer ОK", "== Page LocationPage");
             phone.Send("quit");
             rig.StartPhone().Do("wait Найти в списке 30", "== Page LocationPage");
         }
@@ -153,6 +158,10 @@ namespace RenteRo.Tests
             phone.Do("tap Сохранить", "== Popup PrivacyPolicyPopupPage");
             Assert.DoesNotContain("== Popup", phone.Do("tap Отмена", "== end"));
             phone.Do("type 1 Иванов", "Entry: Иванов");
+            rig.Admin("fail", "path", "User.PersonalData.PersonalDataEditPage.Set", "data", "{\"Error\":1,\"Description\":\"Сервер занят\"}");
+            phone.Do("tap Сохранить", "Button: Продолжить");
+            phone.Do("tap Продолжить", "Message: Сервер занят");
+            phone.Do("answer ОK", "Button: Сохранить"); // a refusal without the form's data leaves the form to send again
             phone.Do("tap Сохранить", "Button: Продолжить");
             phone.Do("tap Продолжить", "Message: Заполните обязательные поля");
             phone.Do("answer ОK", "Label: Поле обязательно");

@@ -45,8 +45,10 @@ namespace RenteRo.Tests
         public void ShortPhoneDoesNotGoOnAndWrongCodeStaysOnCodeStep()
         {
             using var rig = new Rig();
+            rig.Admin("data", "key", "Registration", "json", "{\"UniversalItemStack_CommonInfo_Header\":{\"Items\":[{\"Type\":\"Xaml\",\"Model\":{\"Obj\":null}}]}}");
             var phone = rig.StartPhone();
             ChooseOffice(phone, "Офис на Ленина");
+            Assert.Contains("Укажите номер телефона", phone.Do("show", "== end")); // the header's item without markup adds nothing
             Assert.DoesNotContain("Получить код", phone.Do("type 2 91234", "== end"));
             phone.Do("type 2 9123456780", "Получить код в SMS");
             phone.Do("tap Получить код в SMS", "Введите код из SMS");

@@ -29,6 +29,9 @@ namespace RenteRo.Tests
             var phone = Shop(rig, "9640010001");
             Assert.DoesNotContain("артикул: 102", phone.Do("show", "== end"));
             phone.Do("scroll", "артикул: 102");
+            phone.Send("refresh");
+            Assert.DoesNotContain("артикул: 102", Settled(phone));
+            phone.Do("scroll", "артикул: 102"); // the refreshed list pages on again
             phone.Do("tap Поиск", "SearchBar");
             Settled(phone);
             phone.Send("type SearchBar сертиф");
