@@ -233,15 +233,15 @@ public static partial class Server
                     var phone = (Arg("phone") ?? "").Trim();
                     if (Digits(phone).Length != 11) return Err("Неверный номер телефона");
                     SendCode(phone);
-                    return Ok("wait " + phone);
+                    return Ok(Str("wait " + phone));
                 }
             case "AuthTwo":
                 if (!CheckCode(Arg("phone"), Arg("code"))) return Err("Неверный код");
-                return Ok(SignIn(UserByPhone(Arg("phone"), true)));
+                return Ok(Str(SignIn(UserByPhone(Arg("phone"), true))));
             case "FCMUpdateDeviceToken":
                 if (Tokens.TryGetValue(token, out var fu) && !fu.PushTokens.Contains(Arg("Token") ?? "")) fu.PushTokens.Add(Arg("Token") ?? "");
                 Console.WriteLine($"FCM {fu?.Phone} token {Arg("Token")}");
-                return fu == null ? Err("Пользователь не найден") : Ok(true);
+                return fu == null ? Err("Пользователь не найден") : Ok("true");
         }
         // ----- everything else needs the user -----
         if (token == "" || token.StartsWith("wait"))
@@ -283,8 +283,8 @@ public static partial class Server
             case "data": // key, json: merged into what the office serves (objects by field, lists appended)
                 ((JContainer)D[Arg("key")]).Merge(JToken.Parse(Arg("json") ?? "{}"));
                 return Ok(null);
-            case "fail": // error, message, data (an object as JSON, else text), path (office path or Model route; none = any): the next such request gets this answer
-                Fails.Add((Arg("path") ?? "", Env(Int(Arg("error")), Arg("message"), Arg("data")?.StartsWith("{") == true ? JToken.Parse(Arg("data")) : Arg("data"))));
+            case "fail": // error, message, data, path (office path or Model route; none = any): the next such request gets this answer
+                Fails.Add((Arg("path") ?? "", Env(Int(Arg("error")), Arg("message"), Arg("data"))));
                 return Ok(null);
             case "revoke": // phone: the user's tokens stop being valid (the office signed the user out)
                 {

@@ -25,7 +25,7 @@ public static partial class Server
         ["HomePage.Detail.QuestionnairePage.Submit"] = () =>
         {
             var a = JToken.Parse(P(1) ?? "[]");
-            if (!a.Any()) return Ok("Нет ответов");
+            if (!a.Any()) return Ok(Str("Нет ответов"));
             U.Answers = a; Console.WriteLine($"ANSWERS {U.Phone} {a.ToString(Formatting.None)}");
             return Ok("");
         },
@@ -52,7 +52,7 @@ public static partial class Server
         ["SubmissionForm.Instance"] = () => Ok(RR(Clone("SubmissionForm"))),
         ["SubmissionForm.Comment"] = () =>
         {
-            if (string.IsNullOrWhiteSpace(P(2))) return Ok("Отсутствует текст сообщения!");
+            if (string.IsNullOrWhiteSpace(P(2))) return Ok(Str("Отсутствует текст сообщения!"));
             U.Comments.Add(new JObject { ["Type"] = P(1), ["Text"] = P(2), ["Date"] = Dt(DateTime.Now) });
             Console.WriteLine($"COMMENT {U.Phone} [{P(1)}] {P(2)}");
             return Ok("");

@@ -132,11 +132,11 @@ public static partial class Server
         Routes["NTA.History.Detail.Blocking"] = () =>
         {
             var h = ById("History", Long(Arg("id")));
-            if (h == null) return Ok("Запись не найдена");
+            if (h == null) return Ok(Str("Запись не найдена"));
             bool now = string.Equals(Arg("state"), "True", StringComparison.OrdinalIgnoreCase);
-            if (now != U.Blocked.Contains((long)h["Id"])) return Ok("Состояние уже изменено");
+            if (now != U.Blocked.Contains((long)h["Id"])) return Ok(Str("Состояние уже изменено"));
             if (now) U.Blocked.Remove((long)h["Id"]); else U.Blocked.Add((long)h["Id"]);
-            return Ok("success");
+            return Ok(Str("success"));
         };
     }
 

@@ -75,6 +75,8 @@ namespace RenteRo.Tests
             var found = phone.Do("show", "== end");
             Assert.Contains("Анализ 21", found);
             Assert.DoesNotContain("Анализ 01", found);
+            Assert.DoesNotContain("ToolbarItem: Поиск", phone.Do("tap 3", "== Page JournalPage"));
+            phone.Do("tap 2", "ToolbarItem: Поиск"); // back on a tab loaded before, the search is offered again
         }
 
         [Fact]

@@ -237,7 +237,7 @@ namespace RenteRo
 
                 try
                 {
-                    dataValueNew = JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(ajaxResponse.data));
+                    dataValueNew = JsonConvert.DeserializeObject<T>(ajaxResponse.data.ToString());
                 }
                 catch (Exception er)
                 {
