@@ -18,8 +18,9 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        // True while an animation runs (the ticker sends frames).
+        // True while an animation runs (the ticker sends frames); when the last one ended.
         public static volatile bool Animating;
+        public static DateTime AnimationEnd;
         // Call on the main thread: its SynchronizationContext becomes the one Device.BeginInvokeOnMainThread posts to.
         public static void Init(global::Android.Content.Context activity, global::Android.OS.Bundle bundle)
         {
@@ -105,7 +106,7 @@ namespace Xamarin.Forms
                 Timer timer;
                 public PhoneTicker(PlatformServices services) { this.services = services; }
                 protected override void EnableTimer() { Animating = true; timer = new Timer(_ => services.BeginInvokeOnMainThread(() => SendSignals()), null, 16, 16); }
-                protected override void DisableTimer() { timer?.Dispose(); timer = null; Animating = false; }
+                protected override void DisableTimer() { timer?.Dispose(); timer = null; AnimationEnd = DateTime.Now; Animating = false; }
             }
         }
 

@@ -81,7 +81,9 @@ void Settle()
 {
     Thread.Sleep(600);
     var until = DateTime.Now.AddSeconds(10);
-    while (Xamarin.Forms.Forms.Animating && DateTime.Now < until) { Thread.Sleep(100); if (!Xamarin.Forms.Forms.Animating) Thread.Sleep(600); }
+    while (Xamarin.Forms.Forms.Animating && DateTime.Now < until) Thread.Sleep(100);
+    var rest = Xamarin.Forms.Forms.AnimationEnd.AddMilliseconds(600) - DateTime.Now;
+    if (rest > TimeSpan.Zero) Thread.Sleep(rest);
     while (main.Invoke(TextScreen.Render).Contains("Busy: ...") && DateTime.Now < until) Thread.Sleep(200);
 }
 
