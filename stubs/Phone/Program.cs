@@ -45,7 +45,7 @@ main.Invoke(() =>
     Call("OnResume");
     return 0;
 });
-Settle();
+Settle(false); // the first screen is read while the start page animates
 Console.Write(main.Invoke(TextScreen.Render));
 
 string line;
@@ -77,13 +77,13 @@ return 0;
 
 // Lets what the command set going on the main thread run before the screen is read; a person takes longer than the app's 500 ms tap guard between taps,
 // and waits (at most 10 s) while the screen animates, then for what the animation held back, and while the page shows its busy sign.
-void Settle()
+void Settle(bool animations = true)
 {
     Thread.Sleep(600);
     var until = DateTime.Now.AddSeconds(10);
-    while (Xamarin.Forms.Forms.Animating && DateTime.Now < until) Thread.Sleep(100);
+    while (animations && Xamarin.Forms.Forms.Animating && DateTime.Now < until) Thread.Sleep(100);
     var rest = Xamarin.Forms.Forms.AnimationEnd.AddMilliseconds(600) - DateTime.Now;
-    if (rest > TimeSpan.Zero) Thread.Sleep(rest);
+    if (animations && rest > TimeSpan.Zero) Thread.Sleep(rest);
     while (main.Invoke(TextScreen.Render).Contains("Busy: ...") && DateTime.Now < until) Thread.Sleep(200);
 }
 
