@@ -81,9 +81,12 @@ void Settle(bool animations = true)
 {
     Thread.Sleep(600);
     var until = DateTime.Now.AddSeconds(10);
-    while (animations && Xamarin.Forms.Forms.Animating && DateTime.Now < until) Thread.Sleep(100);
-    var rest = Xamarin.Forms.Forms.AnimationEnd.AddMilliseconds(600) - DateTime.Now;
-    if (animations && rest > TimeSpan.Zero) Thread.Sleep(rest);
+    if (animations)
+    {
+        while (Xamarin.Forms.Forms.Animating && DateTime.Now < until) Thread.Sleep(100);
+        var rest = Xamarin.Forms.Forms.AnimationEnd.AddMilliseconds(600) - DateTime.Now;
+        if (rest > TimeSpan.Zero) Thread.Sleep(rest);
+    }
     while (main.Invoke(TextScreen.Render).Contains("Busy: ...") && DateTime.Now < until) Thread.Sleep(200);
 }
 
