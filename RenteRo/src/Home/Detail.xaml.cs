@@ -32,7 +32,7 @@ namespace RenteRo.Views.Home
         {
             IsBusy = true;
             string error = null;
-            RequestOptions<string> options = new RequestOptions<string>("HomePage.Detail");
+            Tuple<string> options = new Tuple<string>("HomePage.Detail");
             error = await HTTP.REQUEST<Model.Office>("Model", options, _render, true);
             if (error != null)
             {
@@ -123,7 +123,7 @@ namespace RenteRo.Views.Home
         }
         async void accordion_Render()
         {
-            RequestOptions<string> options = new RequestOptions<string>("HomePage.LinksToAccordion");
+            Tuple<string> options = new Tuple<string>("HomePage.LinksToAccordion");
             await HTTP.REQUEST<Model.Office>("Model", options, (Model.Office office, bool cach, string key) => {
                 Device.BeginInvokeOnMainThread(() => {
                     stackLayoutAccordion.Children.Clear();
@@ -206,7 +206,7 @@ namespace RenteRo.Views.Home
         }
         async void LinksRenderAsync() // подменю
         {
-            RequestOptions<string> options = new RequestOptions<string>("HomePage.LinksAsync");
+            Tuple<string> options = new Tuple<string>("HomePage.LinksAsync");
             await HTTP.REQUEST<List<Common.Models.Link>>("Model", options, (List<Common.Models.Link> items, bool cache, string key) => {
                 Device.BeginInvokeOnMainThread(() => {
                     stackLayoutLinksTop.Children.Clear();

@@ -45,7 +45,7 @@ namespace RenteRo.Views.Home
 
         public async void Render()
         {
-            CacheParametr<string> parametr = new CacheParametr<string>("HomePage.GeneralMenu");
+            Tuple<string> parametr = new Tuple<string>("HomePage.GeneralMenu");
             await HTTP.REQUEST<GeneralMenu>("Model", parametr, (generalMenu, cache, key) =>
             {
                 if (generalMenu == null || generalMenu.Items == null || generalMenu.Items.Count() == 0)

@@ -52,7 +52,7 @@ namespace RenteRo.Views.OfficeSelection
             }
 
 
-            var error = await HTTP.REQUEST<ObservableCollection<CityModel>>("Citys", new r<int>(this.Region.Id), _render, true);
+            var error = await HTTP.REQUEST<ObservableCollection<CityModel>>("Citys", new Tuple<int>(this.Region.Id), _render, true);
 
             Device.BeginInvokeOnMainThread(() => {
                 this.itemsListView.IsRefreshing  = false;

@@ -43,7 +43,7 @@ namespace RenteRo.Views.Store
             IsBusy = true;
 
             string serviceResult = null;
-            var args = new n<string, long>("Store.PriceItem", NomenclatureId);
+            var args = new Tuple<string, long>("Store.PriceItem", NomenclatureId);
             serviceResult = await HTTP.REQUEST<PriceResponse>("Model", args, (PriceResponse x, bool y, string z) =>
             {
                 Device.BeginInvokeOnMainThread(() =>

@@ -79,7 +79,7 @@ namespace RenteRo.Views.Store
         STACK.Children.Where (x => x is PriceItemView)
              .Count ();
 
-      var key = new q<string, int, int, string, int> ("Store.Price",
+      var key = new Tuple<string, int, int, string, int> ("Store.Price",
                                              Departament.Id,
                                              itemCount,
                                              searchBar.Text,

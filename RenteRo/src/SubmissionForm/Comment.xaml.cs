@@ -54,7 +54,7 @@ namespace RenteRo.Views.SubmissionForm
             string error = null;
 
             // The request carries a fixed string, then the category, then the message text.
-            av<string, string, string> req = new av<string, string, string>("SubmissionForm.Comment", CommentType, text);
+            Tuple<string, string, string> req = new Tuple<string, string, string>("SubmissionForm.Comment", CommentType, text);
             error = await HTTP.REQUEST<string>("Model", req, (string result, bool cash, string key) =>
             {
                 Device.BeginInvokeOnMainThread(() =>

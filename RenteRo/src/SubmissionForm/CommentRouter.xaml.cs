@@ -44,7 +44,7 @@ namespace RenteRo.Views.SubmissionForm
         {
             IsBusy = true;
 
-            a<string> req = new a<string>("SubmissionForm.Instance");
+            Tuple<string> req = new Tuple<string>("SubmissionForm.Instance");
             await HTTP.REQUEST<ResultResponse>("Model", req, async (ResultResponse model, bool cache, string key) =>
             {
 

@@ -68,7 +68,7 @@ namespace RenteRo.Views.TextContent
             IsBusy = true;
             string error = null;
             int pagenation = (STACK.Children.Where(x => x is StackLayout)).Count().Pagenation();
-            aw<string, long?, int> request = new aw<string, long?, int>("TextContent.Get", this.ID, pagenation);
+            Tuple<string, long?, int> request = new Tuple<string, long?, int>("TextContent.Get", this.ID, pagenation);
             error = await HTTP.REQUEST<Models.ResponceModel>("Model", request, (x, y, z) =>
             {
                 Device.BeginInvokeOnMainThread(() => _renderItems(x, y, z));

@@ -34,7 +34,7 @@ namespace RenteRo.Views.VisitReservation
             IsBusy = true;
 
             string err = null;
-            Link<string> _alias = new Link<string>("VisitReservation.VisitReservationPage");
+            Tuple<string> _alias = new Tuple<string>("VisitReservation.VisitReservationPage");
 
             err = await HTTP.REQUEST<Models.PageModel>("Model", _alias, _render, true);
 

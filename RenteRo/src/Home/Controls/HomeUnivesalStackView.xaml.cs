@@ -18,7 +18,7 @@ namespace RenteRo.Views.Home.Controls
             this.ParentPage = parentPage;
 
 
-            Api<string> CacheKey = new Api<string>("HomePage.Controls.HomeUnivesalStackView");
+            Tuple<string> CacheKey = new Tuple<string>("HomePage.Controls.HomeUnivesalStackView");
 
             await HTTP.REQUEST<RenteRo.Views.Common.Controls.UniversalItemStack>("Model", CacheKey, _render, true);
         }

@@ -32,7 +32,7 @@ namespace RenteRo.Views.Home.Controls
         {
             ParentPage = parentPage;
 
-            var Route = new Route<string>("HomePage.LastNotification");
+            var Route = new Tuple<string>("HomePage.LastNotification");
 
             await HTTP.REQUEST<List<Views.Notification.Models.NotificationModel>>("Model", Route, _render);                       
         }

@@ -27,7 +27,7 @@ namespace RenteRo.Views.Home.Controls
 
         public async void Update()
         {
-            var Route = new Route<string>("HomePage.PercentChart");            
+            var Route = new Tuple<string>("HomePage.PercentChart");            
 
             await HTTP.REQUEST<Model>("Model", Route, _render);
         }

@@ -4,6 +4,7 @@ using RenteRo.Views.Common.Models;
 using RenteRo.Views.Home.Questionnaire.Controls;
 using RenteRo.Views.Home.Questionnaire.Models;
 using Newtonsoft.Json;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
@@ -91,7 +92,7 @@ namespace RenteRo.Views.Home.Questionnaire
             this.activityIndicator.IsVisible = true;
             button_Submit.IsVisible = false;
             string error = null;
-            var request = new j<string, string>("HomePage.Detail.QuestionnairePage.Submit", JsonConvert.SerializeObject(Results));
+            var request = new Tuple<string, string>("HomePage.Detail.QuestionnairePage.Submit", JsonConvert.SerializeObject(Results));
             var check = await HTTP.REQUEST<string>("Model", request, (result, cash, key) => { bool re = string.IsNullOrEmpty(result); Device.BeginInvokeOnMainThread(async () => { this.viewQuestionnaire.IsVisible = !re; await DisplayAlert("Уведомление", re ? "Отправлено!" : result, "ОK"); IsBusy = false; this.activityIndicator.IsVisible = false; this.button_Submit.IsVisible = !re; if (re) await this.Navigation.PopAsync(); }); });
             error = check;
             if (error != null) Device.BeginInvokeOnMainThread(async () => { this.activityIndicator.IsVisible = false; this.button_Submit.IsVisible = true; IsBusy = false; await DisplayAlert("Уведомление", error, "ОK"); });

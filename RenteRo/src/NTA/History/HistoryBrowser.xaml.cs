@@ -91,7 +91,7 @@ namespace RenteRo.Views.NTA.History
             IsBusy = true;
             string _error = null;
             int pageCount = Views.Common.Methods.Pagenation(STACK.Children.Where(x => x is HistoryItemView).Count());
-            var parameter = new q<
+            var parameter = new Tuple<
                 string,
                 int,
                 int,

@@ -98,7 +98,7 @@ namespace RenteRo.Views.OfficeSelection.Registration
             this.IsBusy = true;
 
             string _ERROR = null;
-            _ERROR = await HTTP.REQUEST<PageModel>("RegistrationPageModel", new GlobalModel(), (model, cache, key) => _render(model, cache, key), false);
+            _ERROR = await HTTP.REQUEST<PageModel>("RegistrationPageModel", new object(), (model, cache, key) => _render(model, cache, key), false);
             if (_ERROR != null) Methods.ErrorAction(_ERROR, this);
 
             Device.BeginInvokeOnMainThread(() =>

@@ -1,6 +1,7 @@
 using RenteRo.Views.Common.Models;
 using RenteRo.Views.ServicesReservation.Journal.Controls;
 using RenteRo.Views.ServicesReservation.Journal.Models;
+using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Xamarin.Forms;
@@ -48,7 +49,7 @@ namespace RenteRo.Views.ServicesReservation.Journal
         {
             activityIndicator.IsVisible = true;
             string c = null;
-            var e = new ak<string, string, int>(
+            var e = new Tuple<string, string, int>(
                 "Index.ServicesReservation.Browser.Journal",
                 journalType.ToString(),
                 Common.Methods.Pagenation(STACK.Children.Cast<JournalItemView>().Count()));

@@ -22,7 +22,7 @@ namespace RenteRo.Views.Store.Controls
 
 		private async void Update()
 		{
-			var cache_params = new S<string, int>("Store.Controls.PriceItemAsyncPartView", ItemModel.NomenclatureId);
+			var cache_params = new Tuple<string, int>("Store.Controls.PriceItemAsyncPartView", ItemModel.NomenclatureId);
 
 			await HTTP.REQUEST<C.UniversalItemView.Model>("Model", cache_params, (x, y, z) => {
 				Device.BeginInvokeOnMainThread(new Action(() => {

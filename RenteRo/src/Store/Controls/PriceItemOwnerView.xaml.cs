@@ -67,7 +67,7 @@ namespace RenteRo.Views.Store.Controls
             string error = null;
 
             error = await HTTP.REQUEST<ResultResponse>
-                ("Model", new TRequest<string, long, int>
+                ("Model", new Tuple<string, long, int>
                     ("Store.Order.Item.SetOwner",
                     Model.MobileAppOrderItemsId, peopleInformation.Id),
                 (x, y, z) =>
@@ -103,7 +103,7 @@ namespace RenteRo.Views.Store.Controls
             string error = null;
 
             error = await HTTP.REQUEST<ResultResponse>
-                ("Model", new TRequest<string, long>
+                ("Model", new Tuple<string, long>
                     ("Store.Order.Item.RemoveOwner",
                     Model.MobileAppOrderItemsId),
                 (x, y, z) =>

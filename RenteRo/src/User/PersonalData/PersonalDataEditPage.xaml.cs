@@ -34,7 +34,7 @@ namespace RenteRo.Views.User.PersonalData
         {
             this.IsBusy = true;
             string error = null;
-            error = await HTTP.REQUEST<PersonalDataEditPageModel>("Model", new g<string>("User.PersonalData.PersonalDataEditPage.Get"), render, true);
+            error = await HTTP.REQUEST<PersonalDataEditPageModel>("Model", new Tuple<string>("User.PersonalData.PersonalDataEditPage.Get"), render, true);
             if (error != null)
             {
                 Device.BeginInvokeOnMainThread(async () =>
@@ -97,7 +97,7 @@ namespace RenteRo.Views.User.PersonalData
                 string error = null;
 
 
-                error = await HTTP.REQUEST<ResultResponse>("Model", new g<string, string>("User.PersonalData.PersonalDataEditPage.Set", model_stringfy), (ResultResponse model, bool cache, string key) =>
+                error = await HTTP.REQUEST<ResultResponse>("Model", new Tuple<string, string>("User.PersonalData.PersonalDataEditPage.Set", model_stringfy), (ResultResponse model, bool cache, string key) =>
                  {
                      //Выключение индикатора окончания процесса
                      Device.BeginInvokeOnMainThread(() => { this.IsBusy = false; });

@@ -25,7 +25,7 @@ namespace RenteRo.Views.NTA.History.Controls
 
         async void Update()
         {
-            var query = new m<
+            var query = new Tuple<
                 string,
                 long>
             (

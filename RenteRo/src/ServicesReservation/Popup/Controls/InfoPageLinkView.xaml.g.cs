@@ -25,7 +25,7 @@ namespace RenteRo.Views.ServicesReservation.Popup.Controls {
         }
         
         public async void Update() {
-            am<string, int, string> data = new am<string, int, string>("InfoPage.Controls.Link", this.Instance.Id, this.Instance.Type);
+            System.Tuple<string, int, string> data = new System.Tuple<string, int, string>("InfoPage.Controls.Link", this.Instance.Id, this.Instance.Type);
             string error = await HTTP.REQUEST<System.Collections.Generic.List<RenteRo.Views.Common.Models.Link>>("Model", data, this._render, true);
             if (error != null)
                 Device.BeginInvokeOnMainThread(() => { this.activityIndicator.IsVisible = false; RenteRo.Views.Common.Methods.ErrorAction(error, this.ParentPage); });

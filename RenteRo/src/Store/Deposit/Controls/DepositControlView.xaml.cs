@@ -21,7 +21,7 @@ namespace RenteRo.Views.Store.Deposit.Controls
 		public async void Update()
 		{
 
-			var cache_params = new S<string>("Store.DepositControlView");
+			var cache_params = new Tuple<string>("Store.DepositControlView");
 
 			await HTTP.REQUEST<ResultResponse>("Model", cache_params, (model, cache, key) => {
 				Device.BeginInvokeOnMainThread(new Action(() => {
