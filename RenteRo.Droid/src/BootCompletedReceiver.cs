@@ -28,7 +28,7 @@ namespace RenteRo.Droid
     {
         public override void OnReceive(Context context, Intent intent)
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt < 21)
+            if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.Lollipop)
             {
                 AlarmNotifyReceiver.Init();
             }
@@ -43,7 +43,7 @@ namespace RenteRo.Droid
             {
                 var token = await Firebase.Messaging.FirebaseMessaging.Instance.GetToken();
 
-                if (token != null) return (string)token.ToString();
+                if (token != null) return token.ToString();
                 else return null;
             }
             catch

@@ -19,7 +19,7 @@ namespace RenteRo.Droid
             Log.Debug(TAG, "From: " + message.From);
             var notification = message.GetNotification();
             if (notification == null) return;
-            new NotificationHandler(global::Android.App.Application.Context, notification.Title, notification.Body, 2, 4);
+            new NotificationHandler(global::Android.App.Application.Context, notification.Title, notification.Body, 2, (int)NotificationImportance.High);
         }
 
         public override void OnNewToken(string s)

@@ -16,7 +16,7 @@ namespace RenteRo.Droid
             Plugin.CurrentActivity.CrossCurrentActivity.Current.Init(this, savedInstanceState);
             DependencyService.Register<IDEVICE, _DEVICE>();
             LoadApplication(new App());
-            if ((int)Build.VERSION.SdkInt >= 21) NotificationJob.Init();
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop) NotificationJob.Init();
             else AlarmNotifyReceiver.Init();
             TimeBroadcastReceiver.Init();
         }

@@ -46,7 +46,7 @@ namespace RenteRo.Droid
             stackBuilder.AddNextIntent(resultIntent);
             var resultPendingIntent = stackBuilder.GetPendingIntent(0, (int)PendingIntentFlags.Immutable);
             Android.App.Notification notif;
-            if ((int)Android.OS.Build.VERSION.SdkInt < 26) {
+            if (Android.OS.Build.VERSION.SdkInt < Android.OS.BuildVersionCodes.O) {
                 notif = new NotificationCompat.Builder(context, channelId)
                         .SetContentTitle(title)
                         .SetContentText(text)
@@ -78,7 +78,7 @@ namespace RenteRo.Droid
 
         private NotificationChannel _createNotificationChanel(Context context,string channelID, NotificationManager notificationManager)
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt < 26)
+            if (Android.OS.Build.VERSION.SdkInt < Android.OS.BuildVersionCodes.O)
                 return null;
 
             var notificationChannel = notificationManager.GetNotificationChannel(channelID);

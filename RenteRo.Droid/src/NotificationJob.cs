@@ -32,7 +32,7 @@ namespace RenteRo.Droid
             builder.SetRequiredNetworkType(NetworkType.Any);
             builder.SetPeriodic(15 * 60 * 1000);
             var jobInfo = builder.Build();
-            var resultCode = manager.Schedule(jobInfo);
+            manager.Schedule(jobInfo);
         }
 
         public override bool OnStartJob(JobParameters jobParams)

@@ -265,7 +265,7 @@ namespace Android.OS
 {
     public class Bundle : Java.Lang.Object { }
     public interface IBinder { }
-    public enum BuildVersionCodes { }
+    public enum BuildVersionCodes { Lollipop = 21, O = 26 }
     public static class Build
     {
         public static string GetSerial() => "unknown";

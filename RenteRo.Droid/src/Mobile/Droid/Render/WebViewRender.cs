@@ -29,7 +29,7 @@ namespace Mobile.Droid.Render
             Control.Settings.DomStorageEnabled = true;
             Control.Settings.JavaScriptCanOpenWindowsAutomatically = true;
             Control.Settings.MinimumFontSize = 0;
-            if((int)Android.OS.Build.VERSION.SdkInt<21) Control.Settings.UseWideViewPort = true;
+            if(Android.OS.Build.VERSION.SdkInt<Android.OS.BuildVersionCodes.Lollipop) Control.Settings.UseWideViewPort = true;
             
         }
     }
