@@ -18,8 +18,7 @@ namespace RenteRo.Views
 
         private async void _settingSet()
         {
-            DEVICE.Settings __settins = await DEVICE.Settings.GETAsync();
-            DEVICE.Settings settings = __settins;
+            DEVICE.Settings settings = await DEVICE.Settings.GETAsync();
             Device.BeginInvokeOnMainThread(() => {
                 _render(settings);
             });
