@@ -55,14 +55,12 @@ namespace RenteRo
 
         public static async Task<AjaxResponse> RequestToDefaultHost(string uriPath, Dictionary<string, string> data)
         {
-            AjaxResponse response = await Request(uriPath, data, CancellationToken.None, true);
-            return response;
+            return await Request(uriPath, data, CancellationToken.None, true);
         }
 
         private static async Task<AjaxResponse> Request(string uriPath, Dictionary<string, string> data)
         {
-            AjaxResponse response = await Request(uriPath, data, CancellationToken.None, false);
-            return response;
+            return await Request(uriPath, data, CancellationToken.None, false);
         }
 
         private static async Task<AjaxResponse> Request(string uriPath, Dictionary<string, string> data, CancellationToken cancellationToken, bool IsDefaultHost)
