@@ -48,12 +48,12 @@ namespace RenteRo.Views.ServicesReservation.Journal
         public async void Update()
         {
             activityIndicator.IsVisible = true;
-            string c = null;
-            var e = new Tuple<string, string, int>(
+            string error = null;
+            var request = new Tuple<string, string, int>(
                 "Index.ServicesReservation.Browser.Journal",
                 journalType.ToString(),
                 Common.Methods.Pagenation(STACK.Children.Cast<JournalItemView>().Count()));
-            c = await HTTP.REQUEST<ObservableCollection<JournalModel>>("Model", e, (x, y, z) =>
+            error = await HTTP.REQUEST<ObservableCollection<JournalModel>>("Model", request, (x, y, z) =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
@@ -65,9 +65,9 @@ namespace RenteRo.Views.ServicesReservation.Journal
                 activityIndicator.IsVisible = false;
                 refreshView.IsRefreshing = false;
             });
-            if (c != null)
+            if (error != null)
             {
-                DEVICE.ToastLong(c, this);
+                DEVICE.ToastLong(error, this);
             }
         }
 
@@ -79,9 +79,9 @@ namespace RenteRo.Views.ServicesReservation.Journal
             {
                 Extensions.ChildrenRemoveNotExists<JournalItemView>(STACK, items.ToList<IItem>(), key);
             }
-            foreach (JournalModel e in items)
+            foreach (JournalModel item in items)
             {
-                Extensions.AddReplaceItem(STACK, new JournalItemView(e, this, journalType, STACK));
+                Extensions.AddReplaceItem(STACK, new JournalItemView(item, this, journalType, STACK));
             }
             SCROLL.Scrolled -= Scrolled;
             SCROLL.Scrolled += Scrolled;
@@ -89,12 +89,12 @@ namespace RenteRo.Views.ServicesReservation.Journal
 
         private void Scrolled(object sender, ScrolledEventArgs e)
         {
-            var c = sender as ScrollView;
-            double f = c.ContentSize.Height - c.Height - 10;
-            if (f < e.ScrollY && scrollingSpace != f)
+            var scroll = sender as ScrollView;
+            double space = scroll.ContentSize.Height - scroll.Height - 10;
+            if (space < e.ScrollY && scrollingSpace != space)
             {
-                scrollingSpace = f;
-                c.Scrolled -= Scrolled;
+                scrollingSpace = space;
+                scroll.Scrolled -= Scrolled;
                 Update();
             }
         }
