@@ -40,9 +40,9 @@ namespace RenteRo.Views.ServicesReservation.Employee.Controls
                     IMG = model.IMG,
                     Action_OK = async (page) =>
                     {
-                        var popup = new NomenclaturePage(PageParent.Departament, model);
-                        await PageParent.Navigation.PushAsync(popup);
-                        ((IPage)popup).Update();
+                        var nomenclaturePage = new NomenclaturePage(PageParent.Departament, model);
+                        await PageParent.Navigation.PushAsync(nomenclaturePage);
+                        nomenclaturePage.Update();
                         await page.CloseAsync();
                     },
                     Action_CANCEL = () =>
@@ -62,8 +62,8 @@ namespace RenteRo.Views.ServicesReservation.Employee.Controls
             if (Common.Methods.TapTimeout()) return;
             var v = (View)sender;
             await v.AnimationRotate();
-            var c = v.BindingContext as EmployeeModel;
-            await PageParent.Navigation.PushModalAsync(new NavigationPage(new InfoPage(c)));
+            var model = v.BindingContext as EmployeeModel;
+            await PageParent.Navigation.PushModalAsync(new NavigationPage(new InfoPage(model)));
         }
     }
 }

@@ -41,9 +41,9 @@ namespace RenteRo.Views.ServicesReservation.Nomenclature.Controls
                     IMG = model.IMG,
                     Action_OK = async (page) =>
                     {
-                        var popup = new EmployeePage(PageParent.Departament, model);
-                        await PageParent.Navigation.PushAsync(popup);
-                        ((IPage)popup).Update();
+                        var employeePage = new EmployeePage(PageParent.Departament, model);
+                        await PageParent.Navigation.PushAsync(employeePage);
+                        employeePage.Update();
                         await page.CloseAsync();
                     },
                     Action_CANCEL = () =>
@@ -64,8 +64,8 @@ namespace RenteRo.Views.ServicesReservation.Nomenclature.Controls
             if (Common.Methods.TapTimeout()) return;
             var v = (View)sender;
             await v.AnimationRotate();
-            var c = v.BindingContext as NomenclatureModel;
-            await PageParent.Navigation.PushModalAsync(new NavigationPage(new InfoPage(c)));
+            var model = v.BindingContext as NomenclatureModel;
+            await PageParent.Navigation.PushModalAsync(new NavigationPage(new InfoPage(model)));
         }
 
     }
