@@ -102,7 +102,7 @@ namespace RenteRo.Views.ServicesReservation.Popup
         }
         async void SetRate(int rate)
         {
-            string requestTestResult = null;
+            string error = null;
 
             var model = new { Method = "Controls.CardInfo.Rating", rate, Instance.Id, Instance.Rating.Rel, Instance.Type };
             stackLayout_RateButtons.IsVisible = false;
@@ -111,7 +111,7 @@ namespace RenteRo.Views.ServicesReservation.Popup
 
             stackLayout_RateButtons.IsVisible = false;
 
-            requestTestResult = await HTTP.REQUEST<Rating>("Model", model, (x, y, z) =>
+            error = await HTTP.REQUEST<Rating>("Model", model, (x, y, z) =>
             {
                 Instance.Rating = x;
             }, false);
@@ -123,9 +123,9 @@ namespace RenteRo.Views.ServicesReservation.Popup
                 activityIndicator.IsVisible = false;
             });
 
-            if (requestTestResult != null)
+            if (error != null)
             {
-                Common.Methods.ErrorAction(requestTestResult, this);
+                Common.Methods.ErrorAction(error, this);
 
                 await Navigation.PopModalAsync();
                 return;
