@@ -31,7 +31,7 @@ namespace RenteRo.Views.ServicesReservation.DateTimeSelectors
             BindingContext = this.viewModel = new ItemsViewModel();
             StepOneModel = model;
           
-            viewModel.RefreshAction = new Action(_update);
+            viewModel.RefreshAction = _update;
             switch (Device.RuntimePlatform)
             {
                 case Device.iOS:
