@@ -52,14 +52,14 @@ namespace RenteRo.Views.VisitReservation.Controls
 
         async void _render(ResultResponse model, bool cache,string key)
         {
-            List<PageModel.Item> sts = await model.ResultAsync<List<PageModel.Item>>(ParentPage);
+            List<PageModel.Item> items = await model.ResultAsync<List<PageModel.Item>>(ParentPage);
             if (model.Error != 0)
             { 
                 return;
             }
 			 
 			StackLayout STACK = new StackLayout();
-            foreach (PageModel.Item i in sts ?? new List<PageModel.Item>())
+            foreach (PageModel.Item i in items ?? new List<PageModel.Item>())
             {
 				var active = new Grid
 				{
