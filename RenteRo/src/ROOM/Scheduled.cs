@@ -222,8 +222,8 @@ namespace RenteRo.Views.ROOM
                 });
             }
 
-            var grid2 = new Grid();
-            grid2.RowDefinitions.Add(new RowDefinition() { Height = 36 });
+            var linkGrid = new Grid();
+            linkGrid.RowDefinitions.Add(new RowDefinition() { Height = 36 });
 
             var ICON = new Image()
             {
@@ -234,10 +234,10 @@ namespace RenteRo.Views.ROOM
                 Margin = new Thickness(0, 3, 0, 0),
 
             };
-            grid2.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(30, GridUnitType.Absolute) });
-            grid2.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(100, GridUnitType.Auto) });
-            grid2.Children.Add(ICON, 0, 0);
-            grid2.Children.Add(new Label()
+            linkGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(30, GridUnitType.Absolute) });
+            linkGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(100, GridUnitType.Auto) });
+            linkGrid.Children.Add(ICON, 0, 0);
+            linkGrid.Children.Add(new Label()
             {
                 Text = "подробнее...",
                 FontAttributes = FontAttributes.None,
@@ -245,7 +245,7 @@ namespace RenteRo.Views.ROOM
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 TextColor = Colors.Blue
             }, 1, 0);
-            grid2.TapEventAddOrReplace(async () =>
+            linkGrid.TapEventAddOrReplace(async () =>
             {
                 await ICON.AnimationRotate();
                 IPopupInfo instance = new NTAModel();
@@ -270,7 +270,7 @@ namespace RenteRo.Views.ROOM
                 };
                 await Navigation.PushModalAsync(new NavigationPage(new InfoPage(instance)), true);
             });
-            stackLayout.Children.Add(grid2);
+            stackLayout.Children.Add(linkGrid);
 
 
             if (item.LimitDescriptionLabelProperty != null)
@@ -313,15 +313,15 @@ namespace RenteRo.Views.ROOM
 
         private CachedImage Image(ScheduledModel.WeekDay.Item item)
         {
-            var _ = new CachedImage();
-            _.HorizontalOptions = LayoutOptions.Center;
-            _.VerticalOptions = LayoutOptions.Start;
-            _.Aspect = Aspect.AspectFit;
-            _.HeightRequest = 100;
-            _.WidthRequest = 100;
-            _.DownsampleToViewSize = true;
-            _.Source = item.Employee.IMG;
-            _.GestureRecognizers.Add(new TapGestureRecognizer
+            var cachedImage = new CachedImage();
+            cachedImage.HorizontalOptions = LayoutOptions.Center;
+            cachedImage.VerticalOptions = LayoutOptions.Start;
+            cachedImage.Aspect = Aspect.AspectFit;
+            cachedImage.HeightRequest = 100;
+            cachedImage.WidthRequest = 100;
+            cachedImage.DownsampleToViewSize = true;
+            cachedImage.Source = item.Employee.IMG;
+            cachedImage.GestureRecognizers.Add(new TapGestureRecognizer
             {
                 Command = new Command(async () =>
                 {
@@ -329,7 +329,7 @@ namespace RenteRo.Views.ROOM
                     {
                         return;
                     }
-                    await _.AnimationScale();
+                    await cachedImage.AnimationScale();
                     IPopupInfo instance = new NTAModel();
                     instance.Type = item.Employee.Type;
                     instance.IMG = item.Employee.IMG;
@@ -365,8 +365,8 @@ namespace RenteRo.Views.ROOM
                 }),
                 NumberOfTapsRequired = 1,
             });
-            _.Transformations.Add(new CornersTransformation(1, CornerTransformType.AllRounded));
-            return _;
+            cachedImage.Transformations.Add(new CornersTransformation(1, CornerTransformType.AllRounded));
+            return cachedImage;
         }
 
         private Image ButtonAddReserv(ScheduledModel.WeekDay.Item item)
