@@ -40,9 +40,9 @@ namespace RenteRo.Views.Store
 			this.activityIndicator.IsVisible = true;
 			this.IsBusy = true;
 
-			string exception = null;
+			string error = null;
 
-			exception = await HTTP.REQUEST<Order>(
+			error = await HTTP.REQUEST<Order>(
 				"Model",
 				new { type = "Store.Order" },
 				this.Render,
@@ -50,8 +50,8 @@ namespace RenteRo.Views.Store
 
 			Device.BeginInvokeOnMainThread(() => { base.IsBusy = false; this.activityIndicator.IsVisible = false; this.refreshView.IsRefreshing = false; });
 
-			if (exception != null)
-				DEVICE.ToastLong(exception, this);
+			if (error != null)
+				DEVICE.ToastLong(error, this);
 		}
 
 		private async void Render(Order model, bool cache, string key)
@@ -95,10 +95,10 @@ namespace RenteRo.Views.Store
 				switch (x.SubmitType)
 				{
 					case Order.SubmitTypes.Reserve:
-						var page3 = new BannerPage((this.BindingContext as Order).IconSuccess, x.Description, x.BannerTimeout, null);
+						var bannerPage = new BannerPage((this.BindingContext as Order).IconSuccess, x.Description, x.BannerTimeout, null);
 						var style = new Style(typeof(Label)) { Setters = { new Setter { Property = Label.FontSizeProperty, Value = "Medium" } } };
-						page3.Resources.Add(style);
-						await PopupNavigation.Instance.PushAsync(page3);
+						bannerPage.Resources.Add(style);
+						await PopupNavigation.Instance.PushAsync(bannerPage);
 						break;
 					case Order.SubmitTypes.Buy:
 						switch (x.BrowserType)
@@ -106,8 +106,8 @@ namespace RenteRo.Views.Store
 							case OrderSubmitResponse.BrowserTypes.Default:
 								await RenteRo.Views.Common.Methods.RedirectURL(x.BrowserUrl); break;
 							case OrderSubmitResponse.BrowserTypes.Integrated:
-								var page1 = new WebBrowserPage(x.BrowserUrl, this._webViewNavigating, this._webViewNavigated) { BindingContext = x };
-								await this.Navigation.PushAsync(page1); break;
+								var browserPage = new WebBrowserPage(x.BrowserUrl, this._webViewNavigating, this._webViewNavigated) { BindingContext = x };
+								await this.Navigation.PushAsync(browserPage); break;
 						}
 						break;
 				}
