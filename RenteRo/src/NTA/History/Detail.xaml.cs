@@ -46,7 +46,7 @@ namespace RenteRo.Views.NTA.History
         {
             this.IsBusy = true;
 
-            var exception = default(string);
+            var error = default(string);
 
             var request = new
             {
@@ -54,16 +54,16 @@ namespace RenteRo.Views.NTA.History
                 id = this.NTA.Id
             };
 
-            exception = await HTTP.REQUEST<DetailModel>("Model", request, _render, true, false, true);
+            error = await HTTP.REQUEST<DetailModel>("Model", request, _render, true, false, true);
 
             Device.BeginInvokeOnMainThread(() =>
             {
                 this.IsBusy = false;
             });
 
-            if (exception != null)
+            if (error != null)
             {
-                DEVICE.ToastLong(exception, this);
+                DEVICE.ToastLong(error, this);
             }
         }
 
@@ -148,7 +148,7 @@ namespace RenteRo.Views.NTA.History
 
                 button.IsEnabled = false;
 
-                var exception = await HTTP.REQUEST<string>("Model", request, (x, y, z) =>
+                var error = await HTTP.REQUEST<string>("Model", request, (x, y, z) =>
                 {
                     if (x == "success")
                     {
@@ -172,9 +172,9 @@ namespace RenteRo.Views.NTA.History
                     });
                 }, false);
 
-                if (exception != null)
+                if (error != null)
                 {
-                    Methods.ErrorAction(exception, this);
+                    Methods.ErrorAction(error, this);
                     button.IsEnabled = true;
                 }
             };

@@ -58,9 +58,9 @@ namespace RenteRo.Views.NTA.History.Controls
         {
             if (Methods.TapTimeout()) return;
 
-            var result = (CachedImage) sender;
-            await result.AnimationRotate();
-            var model = result.BindingContext as BrowserHistoryModel.Item;
+            var image = (CachedImage) sender;
+            await image.AnimationRotate();
+            var model = image.BindingContext as BrowserHistoryModel.Item;
             IPopupInfo modelInfo = new NTAModel
             {
                 Type = "NomenclatureToAccounts",
