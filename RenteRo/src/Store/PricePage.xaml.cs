@@ -89,18 +89,18 @@ namespace RenteRo.Views.Store
         await HTTP.REQUEST<PriceResponse> ("Model",
                             key,
                             (
-                             items,
+                             response,
                              cache,
                              k) =>
                             {
                               Device.BeginInvokeOnMainThread (
                                () =>
                                {
-                                 this.ToolButtonSorted (items.Sorted);
-                                 this.ToolButtonStoreCard (items.OrderResultResponse);
+                                 this.ToolButtonSorted (response.Sorted);
+                                 this.ToolButtonStoreCard (response.OrderResultResponse);
                                });
 
-                              _render (items.Items,
+                              _render (response.Items,
                                        cache,
                                        k);
                             },
