@@ -17,14 +17,14 @@ namespace RenteRo.Views.Store.Deposit
 			Appearing += (sen, ev) => {
 				entry_money.Text = string.Empty;
 				entry_money.Behaviors.Clear ();
-				var IntColonValidationBehavior = new OLD_Phone.IntColonValidationBehavior ();
-				IntColonValidationBehavior.TextChanged += c => {
+				var behavior = new OLD_Phone.IntColonValidationBehavior ();
+				behavior.TextChanged += c => {
 					decimal d;
 					button_Send.IsVisible = decimal.TryParse (c, out d) && d >= 100;
 
 				};
 				entry_money.Keyboard = Keyboard.Numeric;
-				entry_money.Behaviors.Add (IntColonValidationBehavior);
+				entry_money.Behaviors.Add (behavior);
 				entry_money.Focus ();
 				button_Send.IsVisible = false;
 			};

@@ -29,13 +29,13 @@ namespace RenteRo.Views.Store.OwnerBrowser
             {
                 this.entry_Phone.Text = string.Empty;
                 this.entry_Phone.Behaviors.Clear();
-                var c = new IntColonValidationBehavior();
-                c.TextChanged += (x) =>
+                var behavior = new IntColonValidationBehavior();
+                behavior.TextChanged += (x) =>
                 {
                     this.Update();
                 };
                 entry_Phone.Keyboard = Keyboard.Telephone;
-                this.entry_Phone.Behaviors.Add(c);
+                this.entry_Phone.Behaviors.Add(behavior);
                 this.entry_Phone.Focus();
                 this.stacklayout_result_info.IsVisible = false;
                 this.button_Send.BindingContext = null;
@@ -101,8 +101,8 @@ namespace RenteRo.Views.Store.OwnerBrowser
 
         private void Send(object sender, EventArgs e)
         {
-            var u = (sender as View)?.BindingContext as PriceListItem.PeopleInformation;
-            CallBack.Invoke(u, this);
+            var peopleInformation = (sender as View)?.BindingContext as PriceListItem.PeopleInformation;
+            CallBack.Invoke(peopleInformation, this);
         }
     }
 }
