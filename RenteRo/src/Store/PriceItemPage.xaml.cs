@@ -42,9 +42,9 @@ namespace RenteRo.Views.Store
         {
             IsBusy = true;
 
-            string serviceResult = null;
+            string error = null;
             var args = new Tuple<string, long>("Store.PriceItem", NomenclatureId);
-            serviceResult = await HTTP.REQUEST<PriceResponse>("Model", args, (PriceResponse x, bool y, string z) =>
+            error = await HTTP.REQUEST<PriceResponse>("Model", args, (PriceResponse x, bool y, string z) =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
@@ -60,9 +60,9 @@ namespace RenteRo.Views.Store
                 refreshView.IsRefreshing = false;
             });
 
-            if (serviceResult != null)
+            if (error != null)
             {
-                DEVICE.ToastLong(serviceResult, this);
+                DEVICE.ToastLong(error, this);
             }
         }
 
