@@ -70,13 +70,13 @@ namespace RenteRo.Views.NTA.History
                     searchBar.Text = string.Empty;
             });
 
-            searchBar.TextChanged += new EventHandler<TextChangedEventArgs>((x, y) =>
+            searchBar.TextChanged += (x, y) =>
             {
                 Methods.TimerKeyPress(() =>
                 {
                     ResetAction();
                 });
-            });
+            };
 
             this.Appearing += (sen, ev) =>
             {
@@ -105,7 +105,7 @@ namespace RenteRo.Views.NTA.History
                 pageCount
             );
 
-            _error = await HTTP.REQUEST<BrowserHistoryModel>("Model", parameter, new Action<BrowserHistoryModel, bool, string>((x, y, z) =>
+            _error = await HTTP.REQUEST<BrowserHistoryModel>("Model", parameter, (x, y, z) =>
             {
                 x.DefaultDisplayActionSheet?.Show(this);
 
@@ -116,7 +116,7 @@ namespace RenteRo.Views.NTA.History
                     this.Title = x.Title;
                     _render(x, y, z);
                 });
-            }), true);
+            }, true);
 
             Device.BeginInvokeOnMainThread(() =>
             {

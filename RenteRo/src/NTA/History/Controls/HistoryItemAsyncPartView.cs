@@ -33,13 +33,13 @@ namespace RenteRo.Views.NTA.History.Controls
                 ItemModel.Id
             );
 
-            await HTTP.REQUEST<Common.Controls.UniversalItemView.Model>("Model", query, new Action<Common.Controls.UniversalItemView.Model, bool, string>((x, y, z) =>
+            await HTTP.REQUEST<Common.Controls.UniversalItemView.Model>("Model", query, (x, y, z) =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     Content = new Common.Controls.UniversalItemView(x, ParentPage, $"{ItemModel.Id}_{this.GetType().FullName})");
                 });
-            }), true);
+            }, true);
         }
     }
 }
