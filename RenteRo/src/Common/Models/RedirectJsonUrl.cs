@@ -35,12 +35,12 @@ namespace RenteRo.Views.Common.Models
 
         public Task GetTask()
         {
-            var asss = GetType().GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic).FirstOrDefault(x => x.Name == MethodName && x.GetCustomAttributes(typeof(RedirectAttribute), false).FirstOrDefault() != null);
-            if (asss == null)
+            var method = GetType().GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic).FirstOrDefault(x => x.Name == MethodName && x.GetCustomAttributes(typeof(RedirectAttribute), false).FirstOrDefault() != null);
+            if (method == null)
                 return null;
-            var cce = asss.CreateDelegate(typeof(Func<Task>), this) as Func<Task>;
-            if (cce != null)
-                return cce();
+            var handler = method.CreateDelegate(typeof(Func<Task>), this) as Func<Task>;
+            if (handler != null)
+                return handler();
 
 
             return null;
@@ -57,16 +57,16 @@ namespace RenteRo.Views.Common.Models
         [Redirect]
         Task ImagePopupExtend()
         {
-            Dictionary<string, string> tex = null;
+            Dictionary<string, string> properties = null;
             try
             {
-                tex = JsonNewtonTools.ConvertToObject<Dictionary<string, string>>(JsonObject);
+                properties = JsonNewtonTools.ConvertToObject<Dictionary<string, string>>(JsonObject);
             }
             catch
             {
                 return null;
             }
-            return Methods.ImagePopup(properties: tex);
+            return Methods.ImagePopup(properties: properties);
         }
 
         [Redirect]
@@ -317,12 +317,12 @@ namespace RenteRo.Views.Common.Models
 
             if (Application.Current.MainPage is NavigationPage navigationPage)
             {
-                var page1 = new MainPage(page.Departament);
+                var mainPage = new MainPage(page.Departament);
                 if (!string.IsNullOrEmpty(page.Title))
                 {
-                    page1.Title = page.Title;
+                    mainPage.Title = page.Title;
                 }
-                return navigationPage.Navigation.PushAsync(page1);
+                return navigationPage.Navigation.PushAsync(mainPage);
             }
             return null;
         }
@@ -341,14 +341,14 @@ namespace RenteRo.Views.Common.Models
             }
             if (Application.Current.MainPage is NavigationPage navigationPage)
             {
-                var p2 = new PricePage(page.Departament);
+                var pricePage = new PricePage(page.Departament);
 
                 if (!string.IsNullOrEmpty(page.Title))
                 {
-                    p2.Title = page.Title;
+                    pricePage.Title = page.Title;
                 }
-                ((IPage)p2).Update();
-                return navigationPage.Navigation.PushAsync(p2);
+                ((IPage)pricePage).Update();
+                return navigationPage.Navigation.PushAsync(pricePage);
             }
             return null;
         }
@@ -547,8 +547,8 @@ namespace RenteRo.Views.Common.Models
                 return null;
             }
 
-            var q = new Controls.ConfirmPopupPage(model);
-            return q.OpenAsync();
+            var popup = new Controls.ConfirmPopupPage(model);
+            return popup.OpenAsync();
         }
 
 
@@ -659,7 +659,7 @@ namespace RenteRo.Views.Common.Models
 
             public async Task Exec()
             {
-                var api = new { Method = "SubmitCommand", Json = JsonConvert.SerializeObject((object)this) };
+                var api = new { Method = "SubmitCommand", Json = JsonConvert.SerializeObject(this) };
                 await HTTP.REQUEST<ResultResponse>(this.UriPath, api, async (result, cash, key) =>
                 {
                     await result.ResultAsync(Application.Current.MainPage);
