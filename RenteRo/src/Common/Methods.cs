@@ -123,9 +123,9 @@ namespace RenteRo.Views.Common
             if (url.StartsWith("@"))
             {
                 string prefix = "@store"; //for store item
-                if (url.StartsWith(prefix)) { long.TryParse(url.Replace(prefix, string.Empty), out long _i); cms(_i); return url; }
+                if (url.StartsWith(prefix)) { long.TryParse(url.Replace(prefix, string.Empty), out long id); PushPriceItemPage(id); return url; }
                 prefix = "@";             //for text content
-                if (url.StartsWith(prefix)) { long.TryParse(url.Replace(prefix, string.Empty), out long _i); cmt(_i); return url; }
+                if (url.StartsWith(prefix)) { long.TryParse(url.Replace(prefix, string.Empty), out long id); PushTextContentPage(id); return url; }
             }
             //link
             if (url.ToUpper().StartsWith("HTTP://") || url.ToUpper().StartsWith("HTTPS://")) DependencyService.Get<IDEVICE>().WebBrowserLaunch(url);
@@ -257,13 +257,13 @@ namespace RenteRo.Views.Common
         }
 
 
-        internal static async void cms(long id)
+        internal static async void PushPriceItemPage(long id)
         {
             if (id == 0) return;
             if (Application.Current.MainPage is NavigationPage)
                 await (Application.Current.MainPage as NavigationPage).Navigation.PushAsync(new Store.PriceItemPage(id), true);
         }
-        internal static async void cmt(long id)
+        internal static async void PushTextContentPage(long id)
         {
             if (id == 0) return;
             if (Application.Current.MainPage is NavigationPage)
