@@ -61,7 +61,7 @@ namespace RenteRo.Views.Common
             if (page == null) page = Application.Current.MainPage;
             Device.BeginInvokeOnMainThread(async () =>
             {
-                if (Device.RuntimePlatform == "iOS" && cancel == null) cancel = "Cancel";
+                if (Device.RuntimePlatform == Device.iOS && cancel == null) cancel = "Cancel";
                 var action = await page.DisplayActionSheet(title, cancel, destruction, buttons);
                 if (string.IsNullOrWhiteSpace(action) || action == "Cancel") return;
                 callback.Invoke(action);
