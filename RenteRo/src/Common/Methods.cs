@@ -164,12 +164,12 @@ namespace RenteRo.Views.Common
 
         public static int Pagenation(int loaded)
         {
-            var viewModel = Home.Detail.Ref;
-            if (viewModel == null) return loaded;
-            if (viewModel.viewModel == null) return loaded;
-            if (viewModel.viewModel.Item == null) return loaded;
-            if (viewModel.viewModel.Item.PageTakesQuantity < 10) return loaded;
-            var count = viewModel.viewModel.Item.PageTakesQuantity;
+            var detail = Home.Detail.Ref;
+            if (detail == null) return loaded;
+            if (detail.viewModel == null) return loaded;
+            if (detail.viewModel.Item == null) return loaded;
+            if (detail.viewModel.Item.PageTakesQuantity < 10) return loaded;
+            var count = detail.viewModel.Item.PageTakesQuantity;
             return loaded / count * count;
         }
         public static View UrlLabelBuilder(string source, bool icon_visible, Dictionary<string, string> properties)
