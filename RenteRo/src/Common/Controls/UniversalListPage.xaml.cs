@@ -27,8 +27,8 @@ namespace RenteRo.Views.Common.Controls
                 SCROLL.Scrolled -= Scrolled;
                 STACK.Children.Clear();
                 scrollingSpace = 0;
-                ((IFilter)this).FilterIndex = -1;
-                ((ISorted)this).SortedIndex = -1;
+                FilterIndex = -1;
+                SortedIndex = -1;
                 Update();
             };
 
@@ -93,8 +93,8 @@ namespace RenteRo.Views.Common.Controls
 
             MyDictionary["controller_sub_name"] = "Controls.UniversalListPage";
             MyDictionary["method"] = MethodName;
-            MyDictionary["filter"] = ((IFilter)this).FilterIndex.ToString();
-            MyDictionary["sort"] = ((ISorted)this).SortedIndex.ToString();
+            MyDictionary["filter"] = FilterIndex.ToString();
+            MyDictionary["sort"] = SortedIndex.ToString();
             MyDictionary["offset"] = offset.ToString();
 
             if (Parameters != null)
