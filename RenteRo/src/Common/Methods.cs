@@ -61,7 +61,7 @@ namespace RenteRo.Views.Common
             if (page == null) page = Application.Current.MainPage;
             Device.BeginInvokeOnMainThread(async () =>
             {
-                if (Device.RuntimePlatform == "iOS" && cancel == null) cancel = "Cancel";
+                if (Device.RuntimePlatform == Device.iOS && cancel == null) cancel = "Cancel";
                 var action = await page.DisplayActionSheet(title, cancel, destruction, buttons);
                 if (string.IsNullOrWhiteSpace(action) || action == "Cancel") return;
                 callback.Invoke(action);
@@ -123,9 +123,9 @@ namespace RenteRo.Views.Common
             if (url.StartsWith("@"))
             {
                 string prefix = "@store"; //for store item
-                if (url.StartsWith(prefix)) { long.TryParse(url.Replace(prefix, string.Empty), out long _i); cms(_i); return url; }
+                if (url.StartsWith(prefix)) { long.TryParse(url.Replace(prefix, string.Empty), out long id); PushPriceItemPage(id); return url; }
                 prefix = "@";             //for text content
-                if (url.StartsWith(prefix)) { long.TryParse(url.Replace(prefix, string.Empty), out long _i); cmt(_i); return url; }
+                if (url.StartsWith(prefix)) { long.TryParse(url.Replace(prefix, string.Empty), out long id); PushTextContentPage(id); return url; }
             }
             //link
             if (url.ToUpper().StartsWith("HTTP://") || url.ToUpper().StartsWith("HTTPS://")) DependencyService.Get<IDEVICE>().WebBrowserLaunch(url);
@@ -164,12 +164,12 @@ namespace RenteRo.Views.Common
 
         public static int Pagenation(int loaded)
         {
-            var viewModel = Home.Detail.Ref;
-            if (viewModel == null) return loaded;
-            if (viewModel.viewModel == null) return loaded;
-            if (viewModel.viewModel.Item == null) return loaded;
-            if (viewModel.viewModel.Item.PageTakesQuantity < 10) return loaded;
-            var count = viewModel.viewModel.Item.PageTakesQuantity;
+            var detail = Home.Detail.Ref;
+            if (detail == null) return loaded;
+            if (detail.viewModel == null) return loaded;
+            if (detail.viewModel.Item == null) return loaded;
+            if (detail.viewModel.Item.PageTakesQuantity < 10) return loaded;
+            var count = detail.viewModel.Item.PageTakesQuantity;
             return loaded / count * count;
         }
         public static View UrlLabelBuilder(string source, bool icon_visible, Dictionary<string, string> properties)
@@ -257,13 +257,13 @@ namespace RenteRo.Views.Common
         }
 
 
-        internal static async void cms(long id)
+        internal static async void PushPriceItemPage(long id)
         {
             if (id == 0) return;
             if (Application.Current.MainPage is NavigationPage)
                 await (Application.Current.MainPage as NavigationPage).Navigation.PushAsync(new Store.PriceItemPage(id), true);
         }
-        internal static async void cmt(long id)
+        internal static async void PushTextContentPage(long id)
         {
             if (id == 0) return;
             if (Application.Current.MainPage is NavigationPage)
