@@ -79,8 +79,8 @@ namespace RenteRo.Views.Home.Questionnaire
                     var button_fail = new ViewQuestionButton(Results, Model.Id, Title, false);
                     stackLayout_btns.Children.Add(button_fail);
 
-                    button_success.StateChange += chs;
-                    button_fail.StateChange += chs;
+                    button_success.StateChange += OnStateChange;
+                    button_fail.StateChange += OnStateChange;
 
                     stackLayout.Children.Add(stackLayout_btns);
                     stackLayout.Children.Add(new Common.Controls.SeparatorView { Margin = new Thickness(5, 10) });
@@ -96,7 +96,7 @@ namespace RenteRo.Views.Home.Questionnaire
             error = await HTTP.REQUEST<string>("Model", request, (result, cash, key) => { bool re = string.IsNullOrEmpty(result); Device.BeginInvokeOnMainThread(async () => { this.viewQuestionnaire.IsVisible = !re; await DisplayAlert("Уведомление", re ? "Отправлено!" : result, "ОK"); IsBusy = false; this.activityIndicator.IsVisible = false; this.button_Submit.IsVisible = !re; if (re) await this.Navigation.PopAsync(); }); });
             if (error != null) Device.BeginInvokeOnMainThread(async () => { this.activityIndicator.IsVisible = false; this.button_Submit.IsVisible = true; IsBusy = false; await DisplayAlert("Уведомление", error, "ОK"); });
         }
-        private async void chs(ViewQuestionButton button)
+        private async void OnStateChange(ViewQuestionButton button)
         {
             button_Submit.IsVisible = Results.Count() > 0;
             await this.scroll.ScrollToAsync(button, ScrollToPosition.Start, true);
