@@ -93,7 +93,7 @@ namespace RenteRo.Views.Home.Questionnaire
             button_Submit.IsVisible = false;
             string error = null;
             var request = new Tuple<string, string>("HomePage.Detail.QuestionnairePage.Submit", JsonConvert.SerializeObject(Results));
-            error = await HTTP.REQUEST<string>("Model", request, (result, cash, key) => { bool re = string.IsNullOrEmpty(result); Device.BeginInvokeOnMainThread(async () => { this.viewQuestionnaire.IsVisible = !re; await DisplayAlert("Уведомление", re ? "Отправлено!" : result, "ОK"); IsBusy = false; this.activityIndicator.IsVisible = false; this.button_Submit.IsVisible = !re; if (re) await this.Navigation.PopAsync(); }); });
+            error = await HTTP.REQUEST<string>("Model", request, (result, cash, key) => { bool sent = string.IsNullOrEmpty(result); Device.BeginInvokeOnMainThread(async () => { this.viewQuestionnaire.IsVisible = !sent; await DisplayAlert("Уведомление", sent ? "Отправлено!" : result, "ОK"); IsBusy = false; this.activityIndicator.IsVisible = false; this.button_Submit.IsVisible = !sent; if (sent) await this.Navigation.PopAsync(); }); });
             if (error != null) Device.BeginInvokeOnMainThread(async () => { this.activityIndicator.IsVisible = false; this.button_Submit.IsVisible = true; IsBusy = false; await DisplayAlert("Уведомление", error, "ОK"); });
         }
         private async void OnStateChange(ViewQuestionButton button)
