@@ -110,14 +110,14 @@ namespace RenteRo.Views.Notification
 
 			string responseerror = null;
 
-			var dt = new
+			var parameters = new
 			{
 				type = "Notifications.History",
 				filter = _Filter,
 				lastElem = viewModel.Items.Count()
 			};
 
-			responseerror = await HTTP.REQUEST<ObservableCollection<NotificationModel>>("Model", dt, _render, true);
+			responseerror = await HTTP.REQUEST<ObservableCollection<NotificationModel>>("Model", parameters, _render, true);
 
 			Device.BeginInvokeOnMainThread(() =>
 			{
@@ -167,13 +167,13 @@ namespace RenteRo.Views.Notification
 
 				item.SyncKey = key;
 
-				NotificationModel fi_it = viewModel.Items.Where(x => { return x.Id == item.Id; }).FirstOrDefault();
+				NotificationModel existing = viewModel.Items.Where(x => { return x.Id == item.Id; }).FirstOrDefault();
 
-				if (fi_it != null)
+				if (existing != null)
 				{
 					Device.BeginInvokeOnMainThread(() =>
 					{
-						viewModel.Items.Remove(fi_it);
+						viewModel.Items.Remove(existing);
 					});
 				}
 
@@ -217,18 +217,18 @@ namespace RenteRo.Views.Notification
 			if (view == null)
 				return;
 
-			var ee = view.BindingContext as NotificationModel;
+			var notification = view.BindingContext as NotificationModel;
 
-			if (ee == null)
+			if (notification == null)
 				return;
 
-			if (string.IsNullOrWhiteSpace(ee.IMG))
+			if (string.IsNullOrWhiteSpace(notification.IMG))
 				return;
 
 			await this.Navigation.PushModalAsync(
 					new TextContent.ImageCarouselPage(new List<string>() {
-						ee.IMG
-					},ee.IMG)
+						notification.IMG
+					},notification.IMG)
 				);
 
 		}
