@@ -51,7 +51,7 @@ namespace RenteRo.Views.OfficeSelection.Registration {
 			phone = phone.Replace("wait ", string.Empty);
 			string code = this.entry_code.Text;
 			
-			if (code.ToString().Length!=4) {
+			if (code.Length!=4) {
 
 				await DisplayAlert("Ошибка", "Неверный формат кода!", "ОK");
 
