@@ -44,7 +44,7 @@ namespace RenteRo.Views.OfficeSelection.Registration
                 return;
             }
 
-            string phonee = "+7(" + new string(phoneText.Take(3).ToArray()) + ")" +
+            string formattedPhone = "+7(" + new string(phoneText.Take(3).ToArray()) + ")" +
                         new string(phoneText.Skip(3).ToArray());
             var info = CrossDeviceInfo.Current;
             async void runAction(string x, bool y, string z)
@@ -57,17 +57,17 @@ namespace RenteRo.Views.OfficeSelection.Registration
                 string deviceInfo = String.Format("{0} {1} {2}", info.Platform, info.Version, info.Model);
 
                 var parametrs = new Dictionary<string, string>();
-                parametrs.Add("phone", phonee);
+                parametrs.Add("phone", formattedPhone);
                 parametrs.Add("deviceInfo", deviceInfo);
 
                 var btn = (Button)sender;
                 btn.IsEnabled = false;
                 IsBusy = true;
-                var answerr = await HTTP.REQUEST<string>("AuthOne", parametrs, runAction, false);
+                var error = await HTTP.REQUEST<string>("AuthOne", parametrs, runAction, false);
                 IsBusy = false;
-                if (answerr != null)
+                if (error != null)
                 {
-                    Methods.ErrorAction(answerr ?? "Запрос не прошел, повторите отправку!", this);
+                    Methods.ErrorAction(error ?? "Запрос не прошел, повторите отправку!", this);
                     btn.IsEnabled = true;
                 }
             }));
