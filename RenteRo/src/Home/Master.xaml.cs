@@ -330,14 +330,14 @@ namespace RenteRo.Views.Home
 
         private void Dialer(object sender, EventArgs e)
         {
-            var app = Detail.Ref;
+            var detail = Detail.Ref;
 
-            if (app == null)
+            if (detail == null)
             {
                 return;
             }
 
-            string phone = app.viewModel?.Item?.OfficePhone;
+            string phone = detail.viewModel?.Item?.OfficePhone;
 
             if (string.IsNullOrWhiteSpace(phone))
             {
