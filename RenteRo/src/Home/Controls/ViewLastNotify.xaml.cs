@@ -51,10 +51,10 @@ namespace RenteRo.Views.Home.Controls
             foreach (var i in items)
             {
                 // A non-null result means the user has hidden this notice before.
-                var advancedId = await AdvancedParameters.Context.Repository.GetItemAsync(i, "IsRead");
+                var readRecord = await AdvancedParameters.Context.Repository.GetItemAsync(i, "IsRead");
 
                 // A card is built when no hide record exists.
-                if (advancedId == null)
+                if (readRecord == null)
                 {
                     var frame = new Frame()
                     {
