@@ -64,7 +64,7 @@ namespace RenteRo
 
             return str;
         }
-        public static ToolbarItem ToolButtonModaPagelBack(this Page page)
+        public static ToolbarItem ToolButtonModalPageBack(this Page page)
         {
             var toolButton = new ToolbarItem
             {

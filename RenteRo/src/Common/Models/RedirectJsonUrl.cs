@@ -435,7 +435,7 @@ namespace RenteRo.Views.Common.Models
 
             if (window.IsModal)
             {
-                page.ToolButtonModaPagelBack();
+                page.ToolButtonModalPageBack();
                 return Application.Current.MainPage.Navigation.PushModalAsync(new NavigationPage(page));
             }
             return Application.Current.MainPage.Navigation.PushAsync(page);

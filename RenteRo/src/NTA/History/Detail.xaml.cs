@@ -25,7 +25,7 @@ namespace RenteRo.Views.NTA.History
             NTA = nta;
 
             this.StyleSetter();
-            this.ToolButtonModaPagelBack();
+            this.ToolButtonModalPageBack();
 
             RefreshCommand = new Command(() =>
             {

@@ -23,7 +23,7 @@ namespace RenteRo.Views.ServicesReservation.Popup
             Instance = instance;
             this.StyleSetter();
             InitializeComponent();
-            this.ToolButtonModaPagelBack().Priority = 1;
+            this.ToolButtonModalPageBack().Priority = 1;
 
             if (instance.Type != "Contragents")
             {

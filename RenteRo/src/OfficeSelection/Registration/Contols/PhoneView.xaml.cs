@@ -86,7 +86,7 @@ namespace RenteRo.Views.OfficeSelection.Registration.Contols
 
                     var contentPage = new ContentPage();
                     contentPage.StyleSetter();
-                    contentPage.ToolButtonModaPagelBack();
+                    contentPage.ToolButtonModalPageBack();
                     contentPage.Title = _PageModel.PhoneInfo.SelectionPageTitle;
 
                     var countrySelectionView = new CountrySelectionView();
